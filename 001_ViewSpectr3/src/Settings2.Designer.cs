@@ -3,7 +3,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Common3;
 namespace ViewSpectr3
 {
 	public partial class Settings2 : Form

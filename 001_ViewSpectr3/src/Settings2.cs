@@ -7,10 +7,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
-using Consts = Common3.Consts;
-using GlobDat = Common3.GlobDat;
-using HeadLine = Common3.HeadLine;
-using Procs = Common3.Procs;
 using Type = System.Type;
 
 namespace ViewSpectr3 {
