@@ -241,10 +241,10 @@ namespace LanveRa
                 }
 
             }
-            // Record size is the sample count times 4 plus the 240-byte trace header. For example,
-            // 1000 samples give 4240 bytes. GetBufByTraceNum uses this size to seek, so it assumes
-            // every trace has 4-byte samples of the same length.
-            if ( TrasList.Count >0 )traceLengthMain=((Trass)TrasList[0]).tr.Length * 4 + 240;
+            // Record size is the sample count times the sample size plus the 240-byte trace
+            // header. For example, 1000 samples give 4240 bytes. GetBufByTraceNum uses this size to
+            // seek, so it assumes every trace has the same length.
+            if ( TrasList.Count >0 )traceLengthMain=((Trass)TrasList[0]).tr.Length * (format == 3 ? 2 : 4) + 240;
             // The returned position is where the next call should resume, passed back in as Pos.
             Pos=sr.BaseStream.Seek(0,SeekOrigin.Current);
             sr.Close();
@@ -363,14 +363,15 @@ namespace LanveRa
             StreamReader sr		= new System.IO.StreamReader(name, System.Text.Encoding.GetEncoding(CodePage1), false);
             if(sr==null)return null;
         
-            // This assumes 4-byte samples regardless of format. Trace num 0 starts at 3600, and
-            // num 2 with 1000 samples starts at 3600 + 2 * 4240 = 12080.
-            long curPos			= (240 + TrasLen*4) * num + FileHeaderLen + BinHeaderLen*4;
+            // Trace num 0 starts at 3600, and num 2 with 1000 4-byte samples starts at
+            // 3600 + 2 * 4240 = 12080.
+            long curPos			= (240 + TrasLen*(format == 3 ? 2 : 4)) * num + FileHeaderLen + BinHeaderLen*4;
             sr.BaseStream.Seek(curPos,SeekOrigin.Begin); 
             TrasPos				= curPos;
             Trass traceHeader	= new Trass();
             traceHeader.arrSegyStruct = arrSegyStruct;
             traceHeader.ReadHeadersOnly(sr.BaseStream,format);
+            sr.Close();
             DT					= (float)(0.001*(Int16)traceHeader.Header["SampleInterv"]);	
             return traceHeader;
         }
@@ -602,9 +603,9 @@ namespace LanveRa
         /// <returns>трасса</returns>
         public Trass GetOneTraceByNum(string name, long num)
         {
-            // This uses the same fixed 4-byte-sample record size as GetOneTraceHeader. TrasLen
+            // This uses the same fixed record size as GetOneTraceHeader. TrasLen and format
             // must have been set, for example by GetFormat.
-            long Pos = 3600 + num * (240 + TrasLen * 4);
+            long Pos = 3600 + num * (240 + TrasLen * (format == 3 ? 2 : 4));
 
             BinaryReader br = new BinaryReader(File.Open(name, FileMode.Open, FileAccess.Read, FileShare.Read));
             br.BaseStream.Seek(Pos, SeekOrigin.Begin);

@@ -50,8 +50,8 @@ namespace LanveRa
 
         }
         /// <summary>
-        /// The velocity trace gives one velocity per sample. The computed millisecond time is used
-        /// directly as a source sample index; indexes out of range give 0.
+        /// The velocity trace gives one velocity per sample. The computed millisecond time is turned
+        /// into a source sample index with the sample interval; indexes out of range give 0.
         /// </summary>
         public Trass Nmo(Trass tra, Trass VV)
         {
@@ -71,7 +71,7 @@ namespace LanveRa
                     // Sample interval is in microseconds, so 1e-6 times i gives seconds.
                     float tt = (float)(0.001 * (System.Int16)tra.Header["SampleInterv"] * i * 1E-3f);
 
-                    int x = GetTimeToWithVel1(tt, VV.tr[i], Off);
+                    int x = GetTimeToWithVel1(tt, VV.tr[i], Off) * 1000 / (System.Int16)tra.Header["SampleInterv"];
 
                     if ((x > 0) && (x < len))
                     {
@@ -109,7 +109,7 @@ namespace LanveRa
                 {
                     float tt = (float)(0.001 * (System.Int16)tra.Header["SampleInterv"] * i * 1E-3f);
 
-                    int x = GetTimeToWithVel1(tt, v, Off);
+                    int x = GetTimeToWithVel1(tt, v, Off) * 1000 / (System.Int16)tra.Header["SampleInterv"];
 
                     if ((x > 0) && (x < len))
                     {

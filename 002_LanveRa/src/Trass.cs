@@ -68,16 +68,16 @@ namespace LanveRa
             // and h_dt values already set on this object.
             if ((Int16)Header["TraceLength"] <= 0) Header["TraceLength"] = h_len;
             if ((Int16)Header["SampleInterv"] <= 0) Header["SampleInterv"] = h_dt;
-            // Every sample is read as a 4-byte word whatever the format, so a trace of 1000
-            // samples takes 4000 bytes after the header.
+            // A sample takes 2 bytes in format 3 and 4 bytes otherwise, so a trace of 1000
+            // samples takes 4000 bytes after the header (2000 in format 3).
             int[] data1 = new int[(Int16)Header["TraceLength"]];
             tr = new float[(Int16)Header["TraceLength"]];
             try
             {
-                for (int i = 0; i < (Int16)Header["TraceLength"]; i++)
-                {
-                    data1[i] = br.ReadInt32();
-                }
+                int nb = (Int16)Header["TraceLength"] * (format == 3 ? 2 : 4);
+                byte[] b1 = br.ReadBytes(nb);
+                if (b1.Length < nb) return false;
+                Buffer.BlockCopy(b1, 0, data1, 0, nb);
                 if (format == 1)
                 {
                     mat.Ibm2Ieee(tr, data1, (Int16)Header["TraceLength"]);
@@ -90,8 +90,8 @@ namespace LanveRa
                         return false;
                     }
                 }
-                // For format 3 the 32-bit words go to Bitup_int_short with the full sample count,
-                // and the shorts it fills become the float amplitudes.
+                // For format 3 the bytes the ints hold go to Bitup_int_short with the full sample
+                // count, and the shorts it fills become the float amplitudes.
                 if (format == 3)
                 {
                     short[] data2 = new short[(Int16)Header["TraceLength"]];
@@ -361,9 +361,9 @@ namespace LanveRa
                 br.Read(h2, 0, 240);
                 Header = ByteToSegyStruct(h2);
                 Int16 len = (Int16)Header["TraceLength"];
-                // Data is skipped as 4 bytes per sample, so only the header is parsed and the
-                // stream lands on the next trace.
-                fs.Seek(len * 4, SeekOrigin.Current);
+                // Data is skipped as 2 (format 3) or 4 bytes per sample, so only the header is
+                // parsed and the stream lands on the next trace.
+                fs.Seek(len * (format == 3 ? 2 : 4), SeekOrigin.Current);
             }
             catch (Exception e)
             {
