@@ -23,6 +23,7 @@ namespace ViewSpectr3
 		private CheckBox c_Newro;
 		private Button but_param_Cancel;
 		private Button but_Param_OK;
+		private Button but_Count_Spec;
 		private Label label1;
 		private PictureBox pictureBox1;
 		private Label label8;
@@ -164,6 +165,7 @@ namespace ViewSpectr3
 			this.label3 = new global::System.Windows.Forms.Label();
 			this.but_Param_OK = new global::System.Windows.Forms.Button();
 			this.but_param_Cancel = new global::System.Windows.Forms.Button();
+			this.but_Count_Spec = new global::System.Windows.Forms.Button();
 			this.splitContainer1.Panel1.SuspendLayout();
 			this.splitContainer1.Panel2.SuspendLayout();
 			this.splitContainer1.SuspendLayout();
@@ -179,6 +181,7 @@ namespace ViewSpectr3
 			this.splitContainer1.Panel1.Controls.Add(this.tab_Cont);
 			this.splitContainer1.Panel2.Controls.Add(this.but_Param_OK);
 			this.splitContainer1.Panel2.Controls.Add(this.but_param_Cancel);
+			this.splitContainer1.Panel2.Controls.Add(this.but_Count_Spec);
 			this.tab_Cont.Controls.Add(this.tab_View);
 			this.tab_Cont.Controls.Add(this.tab_Data);
 			this.tab_Cont.Controls.Add(this.tab_Process);
@@ -422,6 +425,10 @@ namespace ViewSpectr3
 			this.but_param_Cancel.Name = "but_param_Cancel";
 			this.but_param_Cancel.UseVisualStyleBackColor = false;
 			this.but_param_Cancel.Click += new global::System.EventHandler(this.but_param_Cancel_Click);
+			resources.ApplyResources(this.but_Count_Spec, "but_Count_Spec");
+			this.but_Count_Spec.Name = "but_Count_Spec";
+			this.but_Count_Spec.UseVisualStyleBackColor = true;
+			this.but_Count_Spec.Click += new global::System.EventHandler(this.but_Count_Spec_Click);
 			resources.ApplyResources(this, "$this");
 			base.AutoScaleMode = global::System.Windows.Forms.AutoScaleMode.Font;
 			base.Controls.Add(this.splitContainer1);

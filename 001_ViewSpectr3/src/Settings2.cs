@@ -443,9 +443,9 @@ namespace ViewSpectr3 {
 
 		private void but_Clear_Click(object sender, EventArgs e) {
 			list_Files.Clear();
+			// The emptied list is not bound again: Mono's ListBox throws when bound to an empty
+			// list, and Add files binds the list again.
 			listBoxFiles.DataSource=null;
-			listBoxFiles.Refresh();
-			listBoxFiles.DataSource=list_Files;
 			listBoxFiles.Refresh();
 		}
 		

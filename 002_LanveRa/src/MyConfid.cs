@@ -772,6 +772,7 @@ namespace LanveRa {
 			    NetworkStream ns = tcpc.GetStream(); 
 				StreamReader stdIn = new StreamReader(ns);
 				StreamWriter stdOut = new StreamWriter(ns);
+				stdOut.NewLine = "\r\n";	// SMTP ends every line with CR LF
 				// The server must greet with 220 before HELO. Each later step expects its own
 				// code: 250 for HELO and MAIL FROM, 250 or 251 for RCPT TO, 354 for DATA, 250
 				// after ".", and 221 for QUIT.
