@@ -54,6 +54,12 @@ namespace LanveRa
             if (SineTable == null)
                 CreateSineTable(a.Length);
             FHT_F(da);
+            // The transform comes out in bit-reversed order and goes back to the caller, padded
+            // length and natural order.
+            FHTReOrder(da);
+            a = new float[s];
+            for (int i = 0; i < s; ++i)
+                a[i] = (float)da[i];
         }
         //========================================================
         int Log2(int Num)
@@ -149,13 +155,15 @@ namespace LanveRa
                 // Index Q is the 45° point, where sin and cos both equal √2/2.
                 FHT_F2Butterfly(Q, N - Q, CONST_SQRT_2, CONST_SQRT_2);
 
-                Array.Copy(Left, Data, N);
-                FHT_F(Left);
-                Array.Copy(Left, Data, N);
+                // The halves are kept in locals: the recursive calls replace the fields.
+                double[] L = Left, R = Right;
+                Array.Copy(L, Data, N);
+                FHT_F(L);
+                Array.Copy(L, Data, N);
 
-                Array.Copy(Right, 0, Data, N, N);
-                FHT_F(Right);
-                Array.Copy(Right, 0, Data, N, N);
+                Array.Copy(R, 0, Data, N, N);
+                FHT_F(R);
+                Array.Copy(R, 0, Data, N, N);
             }
         }
         //========================================================

@@ -84,7 +84,7 @@ namespace LanveRa {
 					UpdateFolder =  System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
 				}
 
-				string[] fileNames = Directory.GetFiles(UpdateFolder, "*.DLL");
+				string[] fileNames = Array.FindAll(Directory.GetFiles(UpdateFolder), f => f.ToLower().EndsWith(".dll"));
 				if(fileNames.Length == 0) {
 					string str = string.Format("MyConfid::GetLibNames - Can't find any dll in {0}",UpdateFolder);
 					LogSave(str);

@@ -140,6 +140,7 @@ namespace LanveRa
                 Mess = String.Format("Not found any possible fields (Xbin, Ybin)\n in traces headers of File '{0}' ", name);
                 return false;
             }
+            dataGridView1.ColumnCount = nTraces + 1;
             for (int i3 = 0; i3 < strange.Count; i3++ )
             {
                 int[] trs = (int[])strange[i3];
@@ -243,7 +244,7 @@ namespace LanveRa
                 string s1 = (string)CheckFields[i];
                 for (int j = 1; j < arrTrace.Count + 1; j++)
                 {
-                    int value = (int)((Trass)arrTrace[j - 1]).Header[s1];
+                    int value = Convert.ToInt32(((Trass)arrTrace[j - 1]).Header[s1]);
                     structValues[j] = value.ToString();
                 }
                 dataGridView1.Rows.Add(structValues);
