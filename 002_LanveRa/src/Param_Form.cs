@@ -549,16 +549,11 @@ namespace LanveRa
 
                                 fpar.ParamName = m[0];
                                 // When the value itself held spaces, the parts are joined again
-                                // with a trailing space. For example, "trk 0 100 40" gives the
-                                // value "0 100 40 ", which splits back into four parts, the last
-                                // one empty.
+                                // with single spaces. For example, "trk 0 100 40" gives the value
+                                // "0 100 40", as it was written.
                                 if (m.Length > 2)
                                 {
-                                        ms = "";
-                                        for (int i = 1; i < m.Length; ++i)
-                                        {
-                                                ms = ms + m[i] + " ";
-                                        }
+                                        ms = String.Join(" ", m, 1, m.Length - 1);
                                 }
                                 else
                                 {
