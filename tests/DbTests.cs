@@ -103,5 +103,158 @@ namespace Tests
             Assert.True(b.AddOneFile(files[0]));
             Assert.Equal(8, b.GetCountZap("Headers", "Xbin", ""));
         }
+
+        [Fact]
+        public void QueriesReturnTheTracesOfTheFiles()
+        {
+            MessageBoxes mb = new MessageBoxes();
+            try { Queries(); } finally { mb.Dispose(); }
+            Assert.Equal(new object[] { "Sql Command" }, mb.Texts.ToArray());
+        }
+
+        void Queries()
+        {
+            DataRoot();
+            string[] files;
+            Base b = NewSurvey("Survey2", out files);
+            Assert.Equal(new object[] { 10, 11, 12, 13 }, b.GetXYBins("Xbin").ToArray());
+            Assert.Equal(new object[] { 20, 21 }, b.GetLinesNum(false).ToArray());
+            Assert.Equal(new object[] { 1, 2 }, b.GetFileIDS().ToArray());
+
+            ArrayList bin = b.GetOneBin(11, 21, 1, 1);
+            Assert.Single(bin);
+            Trass t = (Trass)bin[0];
+            Assert.Equal(6, (int)t.Header["Num"]);
+            Assert.Equal(200, (int)t.Header["Distance"]);
+            Assert.Equal(SegyHelper.MakeTrace(5, 20, 2000).tr[7], t.tr[7]);
+            Assert.Equal(2, b.GetNtrasInOneBin(12, 20) + b.GetNtrasInOneBin(12, 21));
+            Assert.Equal(6, b.GetOneBin(11, 20, 3, 3).Count);
+
+            Base lb = new Base();
+            lb.cgs = b.cgs;
+            lb.param2 = b.param2;
+            lb.Serv_Name = Server;
+            lb.Base_Name = b.Base_Name;
+            lb.GetLines(0);
+            Assert.Equal(2, lb.arrLinesCross.Count);
+            Assert.Equal(4, lb.arrLinesIn.Count);
+            LineStru line = (LineStru)lb.arrLinesCross[1];
+            Assert.Equal(10, line.Num1);
+            Assert.Equal(13, line.Num2);
+            Assert.Equal(1000, line.poi1.X);
+            Assert.Equal(1150, line.poi2.X);
+            Assert.Equal(8, b.GetArrFilePos(""));
+            Assert.Equal(3, (int)b.GetNextTtrace(2).Header["Num"]);
+            Assert.Equal(new object[] { 5, 6, 7 }, Nums(b.GetNextTrasBuf(5, 2, 1)));
+
+            ArrayList lineTraces = lb.GetOneLineTrass(21, false);
+            Assert.Equal(new object[] { 5, 6, 7, 8 }, Nums(lineTraces));
+
+            Assert.Equal(new object[] { 1, 2, 3, 4 }, b.GetPVPPnums("PPnum").ToArray());
+            Assert.Equal(new object[] { 5, 6, 7, 8 }, Nums(lb.GetOnePV("PVnum=2")));
+
+            int ma = 0, mi = 0;
+            b.GetMaxMinOffset(ref ma, ref mi, "Ybin=20");
+            Assert.Equal(100, mi);
+            Assert.Equal(400, ma);
+            long xa = 0, xi = 0, ya = 0, yi = 0;
+            b.GetMaxMinCoord(ref xa, ref xi, ref ya, ref yi, "");
+            Assert.Equal(1150, xa);
+            Assert.Equal(2000, yi);
+
+            int dx = 0, dy = 0, x0 = 0, y0 = 0;
+            Assert.True(b.GetDeltaOneBin(ref dx, ref dy, ref x0, ref y0));
+            Assert.Equal(50, dx);
+            Assert.Equal(50, dy);
+            Assert.Equal(1000, x0);
+            Assert.Equal(2000, y0);
+
+            b.freeSqlCommand("UPDATE Headers SET Brak=1 WHERE Xbin=13");
+            Assert.Equal(2, b.GetCountZap("Headers", "Brak", "Brak=1"));
+        }
+
+        static object[] Nums(ArrayList traces)
+        {
+            ArrayList n = new ArrayList();
+            foreach (Trass t in traces) n.Add((int)t.Header["Num"]);
+            return n.ToArray();
+        }
+
+        [Fact]
+        public void BinsRecountedFromCoordinates()
+        {
+            DataRoot();
+            string[] files;
+            Base b = NewSurvey("Survey3", out files);
+            float DX = 0, DY = 0;
+            int MinX = 0, MinY = 0;
+            double alf = 0;
+            Assert.True(b.GetBinsSizes(ref DX, ref DY, ref MinX, ref MinY, ref alf, 100));
+            Assert.Equal(50.0, (double)DX, 1);
+            Assert.Equal(0.0, alf, 3);
+
+            GeomStruct g = new GeomStruct();
+            g.bin_MinX = 1000;
+            g.bin_MinY = 2000;
+            g.bin_DX = 50;
+            g.bin_DY = 50;
+            g.bin_X1 = 1;
+            g.bin_Y1 = 1;
+            b.cgs.Gpar = g;
+            b.RecountBins();
+            Assert.Equal(new object[] { 1, 2, 3, 4 }, b.GetXYBins("Xbin").ToArray());
+            Assert.Equal(new object[] { 1, 2 }, b.GetXYBins("Ybin").ToArray());
+            b.RecountBins2();
+            Assert.Equal(8, b.GetCountZap("Headers", "Xbin", ""));
+        }
+
+        [Fact]
+        public void ExportAddAndDelete()
+        {
+            string root = DataRoot();
+            string[] files;
+            Base b = NewSurvey("Survey4", out files);
+            string outName = Path.Combine(SegyHelper.TempDir(), "out.sgy");
+            b.FieldCrossNum = "Ybin";
+            b.BaseToFile(outName, "WHERE Xbin=12 ORDER BY Index0");
+            SegyFile sf = new SegyFile();
+            sf.OpenFile(outName, 0, false, 0);
+            Assert.Equal(new object[] { 3, 7 }, Nums(sf.TrasList));
+            Assert.Equal(SegyHelper.MakeTrace(6, 20, 2000).tr[4], ((Trass)sf.TrasList[1]).tr[4]);
+
+            Trass extra = SegyHelper.MakeTrace(20, 20, 2000);
+            extra.Header["Format"] = (short)1;
+            extra.Header["PVnum"] = (short)9;
+            Assert.True(b.AddOneTrace(files[1], extra, 3600));
+            Assert.Equal(9, b.GetCountZap("Headers", "PVnum", ""));
+            Assert.Equal(1, b.GetCountZap("Headers", "PVnum", "PVnum=9"));
+
+            b.DeleteFile(files[0]);
+            Assert.Equal(new object[] { files[1] }, b.GetFileNamesFromBase().ToArray());
+            Assert.Equal(5, b.GetCountZap("Headers", "PVnum", ""));
+
+            Assert.True(b.DeleteBase());
+            Assert.False(File.Exists(Path.Combine(root, "SQLEXPRESS", "Survey4.sqlite")));
+            Assert.False(b.DeleteBase());
+        }
+
+        [Fact]
+        public void ServersAndDatabasesAreListed()
+        {
+            DataRoot();
+            string[] files;
+            NewSurvey("Survey5", out files);
+            Base b = new Base();
+            b.GetListServ();
+            Assert.Contains(Server, b.list_Serv.ToArray());
+            Assert.Contains(Environment.MachineName + "\\SQLEXPRESS", b.list_Serv.ToArray());
+            Analis a = new Analis();
+            Assert.Contains(Server, a.GetServers().ToArray());
+            Assert.True(a.HaveWeSqlexpress());
+            Assert.True(a.IsThisBaseInServer("Survey5", Server));
+            Assert.False(a.IsThisBaseInServer("master", Server));
+            Assert.False(a.IsThisBaseInServer("Survey5", "(local)\\OTHER"));
+            Assert.False(a.IsThisBaseInServer("Survey5", "otherhost\\SQLEXPRESS"));
+        }
     }
 }

@@ -322,7 +322,8 @@ namespace LanveRa
                         DialogResult dlg = MessageBox.Show(ss, ssss, btn);
                         return;
                     }
-                    strm.BaseStream.Write(sy.FileHeaderBytes, 0, 3600);
+                    // the file header goes once, at the start of the output
+                    if (strm.BaseStream.Position == 0) strm.BaseStream.Write(sy.FileHeaderBytes, 0, 3600);
                 }
                 if (id != pos.id)
                 {
@@ -2487,8 +2488,8 @@ namespace LanveRa
 
         public bool AddOneTrace(string FileName, Trass tra, long PosBegin)
         {
-            int format = (int)tra.Header["Format"];
-            FORMAT = (int)tra.Header["Format"];
+            int format = Convert.ToInt32(tra.Header["Format"]);
+            FORMAT = format;
             ConnStr = "Integrated Security=true;Asynchronous Processing=true;Data Source="
                  + Serv_Name + ";Database = " + Base_Name;
             SqlConnection oConn = new SqlConnection(ConnStr);
