@@ -256,5 +256,56 @@ namespace Tests
             Assert.False(a.IsThisBaseInServer("Survey5", "(local)\\OTHER"));
             Assert.False(a.IsThisBaseInServer("Survey5", "otherhost\\SQLEXPRESS"));
         }
+
+        [Fact]
+        public void NewBaseDialogBuildsTheDatabase()
+        {
+            DataRoot();
+            string dir = SegyHelper.TempDir();
+            string[] files = { Survey(dir, 0), Survey(dir, 1) };
+            Param_Net pn = new Param_Net();
+            pn.m_WorkDir = SegyHelper.TempDir();
+            NewBase nb = new NewBase();
+            nb.cgs = new MyConfid();
+            nb.Init(pn);
+            ArrayList list = (ArrayList)typeof(NewBase).GetField("list_Files", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(nb);
+            list.AddRange(files);
+            nb.Shown += delegate
+            {
+                DataGridView g = (DataGridView)nb.Controls["dataGridView1"];
+                foreach (DataGridViewRow r in g.Rows)
+                    if (Array.IndexOf(used, r.Cells[0].Value) >= 0) r.Cells[4].Value = "True";
+                ((Button)nb.Controls["but_Server"]).PerformClick();
+                nb.Controls["m_NewBaseName"].Text = "Survey6";
+                ((Button)nb.Controls["buttonOK"]).PerformClick();
+            };
+            MessageBoxes mb = new MessageBoxes();
+            nb.ShowDialog();
+            mb.Dispose();
+            Assert.Equal(new object[] { "Finish" }, mb.Texts.ToArray());
+            Assert.Equal(Server, nb.cgs.param.Serv_Name);
+            string[] cfg = File.ReadAllLines(pn.m_WorkDir + "\\BaseFields.cfg");
+            Assert.Equal(FieldNames().Length, cfg.Length);
+            Assert.Contains("Xbin short " + (Array.IndexOf(FieldNames(), "Xbin") + 1) + " 2 True", cfg);
+
+            Base b = new Base();
+            b.Serv_Name = Server;
+            b.Base_Name = "Survey6";
+            Assert.Equal(8, b.GetCountZap("Headers", "PPnum", ""));
+            Assert.Equal(files, b.GetFileNamesFromBase().ToArray());
+
+            NewBase again = new NewBase();
+            again.cgs = new MyConfid();
+            again.Init(pn);
+            DataGridView g2 = (DataGridView)again.Controls["dataGridView1"];
+            Assert.Equal("True", g2.Rows[Array.IndexOf(FieldNames(), "Xbin")].Cells[4].Value);
+        }
+
+        static string[] FieldNames()
+        {
+            ArrayList n = new ArrayList();
+            foreach (System.Reflection.FieldInfo f in typeof(SegyStruct).GetFields()) n.Add(f.Name);
+            return (string[])n.ToArray(typeof(string));
+        }
     }
 }
