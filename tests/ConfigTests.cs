@@ -71,13 +71,10 @@ namespace Tests
         {
             string cfg = ExeDir() + "\\" + Path.GetFileNameWithoutExtension(Application.ExecutablePath) + "_cfg.txt";
             File.Delete(cfg);
-            Form f = new Form();
-            TextBox t = new TextBox { Name = "c_Title" };
-            CheckBox cb = new CheckBox { Name = "c_Norm" };
-            TrackBar tb = new TrackBar { Name = "c_Gain", Minimum = 0, Maximum = 100 };
-            Panel p = new Panel { Name = "panel1" };
-            p.Controls.Add(tb);
-            f.Controls.AddRange(new Control[] { t, cb, p });
+            TextBox t;
+            CheckBox cb;
+            TrackBar tb;
+            Form f = ParamForm(100, out t, out cb, out tb);
             Param_Form pf = new Param_Form();
             pf.LoadParam(f.Controls);
             t.Text = "line 12 west";
@@ -85,19 +82,28 @@ namespace Tests
             tb.Value = 40;
             pf.SaveParam();
 
-            Form f2 = new Form();
-            TextBox t2 = new TextBox { Name = "c_Title" };
-            CheckBox cb2 = new CheckBox { Name = "c_Norm" };
-            TrackBar tb2 = new TrackBar { Name = "c_Gain", Minimum = 0, Maximum = 10 };
-            Panel p2 = new Panel { Name = "panel1" };
-            p2.Controls.Add(tb2);
-            f2.Controls.AddRange(new Control[] { t2, cb2, p2 });
+            TextBox t2;
+            CheckBox cb2;
+            TrackBar tb2;
+            Form f2 = ParamForm(10, out t2, out cb2, out tb2);
             new Param_Form().LoadParam(f2.Controls);
             Assert.Equal("line 12 west", t2.Text);
             Assert.True(cb2.Checked);
             Assert.Equal(100, tb2.Maximum);
             Assert.Equal(40, tb2.Value);
             File.Delete(cfg);
+        }
+
+        static Form ParamForm(int max, out TextBox t, out CheckBox cb, out TrackBar tb)
+        {
+            Form f = new Form();
+            t = new TextBox { Name = "c_Title" };
+            cb = new CheckBox { Name = "c_Norm" };
+            tb = new TrackBar { Name = "c_Gain", Minimum = 0, Maximum = max };
+            Panel p = new Panel { Name = "panel1" };
+            p.Controls.Add(tb);
+            f.Controls.AddRange(new Control[] { t, cb, p });
+            return f;
         }
 
         [Fact]

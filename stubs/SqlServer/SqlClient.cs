@@ -512,40 +512,41 @@ namespace System.Data.SqlClient
             return p;
         }
 
-        public SqlCommand GetInsertCommand()
+        // INSERT, or UPDATE by the key, of the adapter's table: one parameter a column
+        SqlCommand Build(bool update)
         {
             ArrayList cols = new ArrayList();
             string key = null;
             string table = Table(cols, ref key);
             SqlCommand c = new SqlCommand();
             c.Connection = adapter.SelectCommand.Connection;
-            string names = "", values = "";
+            string names = "", values = "", set = "";
             for (int i = 0; i < cols.Count; i++)
             {
-                names += (i > 0 ? ", " : "") + Q((string)cols[i]);
-                values += (i > 0 ? ", " : "") + "@p" + (i + 1);
+                string sep = i > 0 ? ", " : "";
+                names += sep + Q((string)cols[i]);
+                values += sep + "@p" + (i + 1);
+                set += sep + Q((string)cols[i]) + " = @p" + (i + 1);
                 c.Parameters.Add(Param("@p" + (i + 1), (string)cols[i], DataRowVersion.Current));
             }
-            c.CommandText = "INSERT INTO " + Q(table) + " (" + names + ") VALUES (" + values + ")";
-            return c;
-        }
-
-        public SqlCommand GetUpdateCommand()
-        {
-            ArrayList cols = new ArrayList();
-            string key = null;
-            string table = Table(cols, ref key);
-            SqlCommand c = new SqlCommand();
-            c.Connection = adapter.SelectCommand.Connection;
-            string set = "";
-            for (int i = 0; i < cols.Count; i++)
+            if (!update)
             {
-                set += (i > 0 ? ", " : "") + Q((string)cols[i]) + " = @p" + (i + 1);
-                c.Parameters.Add(Param("@p" + (i + 1), (string)cols[i], DataRowVersion.Current));
+                c.CommandText = "INSERT INTO " + Q(table) + " (" + names + ") VALUES (" + values + ")";
+                return c;
             }
             c.Parameters.Add(Param("@key", key, DataRowVersion.Original));
             c.CommandText = "UPDATE " + Q(table) + " SET " + set + " WHERE " + Q(key) + " = @key";
             return c;
+        }
+
+        public SqlCommand GetInsertCommand()
+        {
+            return Build(false);
+        }
+
+        public SqlCommand GetUpdateCommand()
+        {
+            return Build(true);
         }
 
         public void Dispose()
