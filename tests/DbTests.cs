@@ -102,6 +102,11 @@ namespace Tests
             Assert.Equal("Xbin", ((BaseFieldsStruct)rows[0]).name);
             Assert.True(b.AddOneFile(files[0]));
             Assert.Equal(8, b.GetCountZap("Headers", "Xbin", ""));
+
+            MessageBoxes mb = new MessageBoxes();
+            Assert.False(b.NewBase("Survey1"));
+            mb.Dispose();
+            Assert.Equal(new object[] { "Error Detected in NewBase" }, mb.Texts.ToArray());
         }
 
         [Fact]
