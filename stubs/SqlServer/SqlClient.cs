@@ -73,15 +73,12 @@ namespace System.Data.SqlClient
         {
             DataTable t = new DataTable(collectionName);
             t.Columns.Add("database_name", typeof(string));
-            t.Columns.Add("dbid", typeof(short));
-            t.Columns.Add("create_date", typeof(DateTime));
-            string[] system = { "master", "model", "msdb", "tempdb" };
-            for (int i = 0; i < system.Length; i++)
-                t.Rows.Add(system[i], (short)(i + 1), DateTime.MinValue);
+            foreach (string s in new string[] { "master", "model", "msdb", "tempdb" })
+                t.Rows.Add(s);
             string[] files = Directory.GetFiles(Instance, "*" + SqlServerData.Extension);
             Array.Sort(files);
             foreach (string f in files)
-                t.Rows.Add(Path.GetFileNameWithoutExtension(f), (short)(t.Rows.Count + 1), File.GetCreationTime(f));
+                t.Rows.Add(Path.GetFileNameWithoutExtension(f));
             return t;
         }
 
