@@ -244,7 +244,7 @@ namespace LanveRa
             // Record size is the sample count times the sample size plus the 240-byte trace
             // header. For example, 1000 samples give 4240 bytes. GetBufByTraceNum uses this size to
             // seek, so it assumes every trace has the same length.
-            if ( TrasList.Count >0 )traceLengthMain=((Trass)TrasList[0]).tr.Length * (format == 3 ? 2 : 4) + 240;
+            if ( TrasList.Count >0 )traceLengthMain=((Trass)TrasList[0]).tr.Length * Trass.SampleSize(format) + 240;
             // The returned position is where the next call should resume, passed back in as Pos.
             Pos=sr.BaseStream.Seek(0,SeekOrigin.Current);
             sr.Close();
@@ -365,7 +365,7 @@ namespace LanveRa
         
             // Trace num 0 starts at 3600, and num 2 with 1000 4-byte samples starts at
             // 3600 + 2 * 4240 = 12080.
-            long curPos			= (240 + TrasLen*(format == 3 ? 2 : 4)) * num + FileHeaderLen + BinHeaderLen*4;
+            long curPos			= (240 + TrasLen*Trass.SampleSize(format)) * num + FileHeaderLen + BinHeaderLen*4;
             sr.BaseStream.Seek(curPos,SeekOrigin.Begin); 
             TrasPos				= curPos;
             Trass traceHeader	= new Trass();
@@ -605,7 +605,7 @@ namespace LanveRa
         {
             // This uses the same fixed record size as GetOneTraceHeader. TrasLen and format
             // must have been set, for example by GetFormat.
-            long Pos = 3600 + num * (240 + TrasLen * (format == 3 ? 2 : 4));
+            long Pos = 3600 + num * (240 + TrasLen * Trass.SampleSize(format));
 
             BinaryReader br = new BinaryReader(File.Open(name, FileMode.Open, FileAccess.Read, FileShare.Read));
             br.BaseStream.Seek(Pos, SeekOrigin.Begin);

@@ -43,6 +43,14 @@ namespace LanveRa
 
         }
 
+        /// <summary>
+        /// Bytes a sample takes in the file: 2 in format 3, 4 otherwise
+        /// </summary>
+        public static int SampleSize(int format)
+        {
+            return format == 3 ? 2 : 4;
+        }
+
 
         public bool Read(Stream fs, int format, ArrayList Sarr)
         {
@@ -74,7 +82,7 @@ namespace LanveRa
             tr = new float[(Int16)Header["TraceLength"]];
             try
             {
-                int nb = (Int16)Header["TraceLength"] * (format == 3 ? 2 : 4);
+                int nb = (Int16)Header["TraceLength"] * SampleSize(format);
                 byte[] b1 = br.ReadBytes(nb);
                 if (b1.Length < nb) return false;
                 Buffer.BlockCopy(b1, 0, data1, 0, nb);
@@ -363,7 +371,7 @@ namespace LanveRa
                 Int16 len = (Int16)Header["TraceLength"];
                 // Data is skipped as 2 (format 3) or 4 bytes per sample, so only the header is
                 // parsed and the stream lands on the next trace.
-                fs.Seek(len * (format == 3 ? 2 : 4), SeekOrigin.Current);
+                fs.Seek(len * SampleSize(format), SeekOrigin.Current);
             }
             catch (Exception e)
             {
