@@ -39,10 +39,11 @@ namespace Tests
             string dir = SegyHelper.TempDir();
             string fn = Path.Combine(dir, "a.cfg");
             File.WriteAllLines(fn, new string[] { "[Main]", "Port_Init 1300", "Pair 5 7", "[View]",
-                "Vertic_Txt first", "second line", "[Font: Arial]", "Last x" });
+                "Vertic_Txt first", "second line", "[Font: Arial]", "Last x", "[Text]", "Vertic_Txt alpha", "beta" });
             MyConfid c = new MyConfid();
             Assert.True(c.getFromFile(fn));
-            Assert.Equal(new object[] { "Main", "View" }, c.GetSections().ToArray());
+            Assert.Equal(new object[] { "Main", "View", "Text" }, c.GetSections().ToArray());
+            Assert.Single(c.GetOneSection("Text"));
             ArrayList view = c.GetOneSection("View");
             Assert.Equal(3, view.Count);
             Assert.Equal("first\nsecond line", ((MyConfidStruct)view[0]).val);

@@ -151,6 +151,7 @@ namespace Tests
             Assert.Equal(8, b.GetArrFilePos(""));
             Assert.Equal(3, (int)b.GetNextTtrace(2).Header["Num"]);
             Assert.Equal(new object[] { 5, 6, 7 }, Nums(b.GetNextTrasBuf(5, 2, 1)));
+            Assert.Equal(8, b.GetNextTrasBuf(5, 4, 3).Count);
 
             ArrayList lineTraces = lb.GetOneLineTrass(21, false);
             Assert.Equal(new object[] { 5, 6, 7, 8 }, Nums(lineTraces));

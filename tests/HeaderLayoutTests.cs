@@ -22,7 +22,7 @@ namespace Tests
         public void LayoutDialogSavesDefaultsAndShowsFileHeader()
         {
             string dir = SegyHelper.TempDir();
-            string fn = SegyHelper.Write(dir, "h.sgy", 1, 4);
+            string fn = SegyHelper.Write(dir, "h.sgy", 3, 4);
             ViewFileHeader shown = null;
             SegyStructDef sd = new SegyStructDef();
             sd.WorkDir = dir;
@@ -65,6 +65,7 @@ namespace Tests
             };
             again.Run2();
             Assert.False(File.Exists(Path.Combine(dir, "ModifyList.cfg")));
+            Assert.Equal(typeof(SegyStruct).GetFields().Length, again.arrSegyStruct.Count);
         }
 
         [Fact]

@@ -47,13 +47,13 @@ namespace Tests
             sf.TrasList = new ArrayList();
             for (int i = 0; i < ntras; i++) sf.TrasList.Add(MakeTrace(i, len, dt));
             sf.format = format == 3 ? 1 : format;
-            sf.MakeBinaryHeader((Trass)sf.TrasList[0]);
-            sf.FileHeaderBytes[3225] = (byte)format;
             if (format != 3)
             {
                 sf.SaveTraces(fn);
                 return fn;
             }
+            sf.MakeBinaryHeader((Trass)sf.TrasList[0]);
+            sf.FileHeaderBytes[3225] = 3;
             using (BinaryWriter bw = new BinaryWriter(File.Create(fn)))
             {
                 bw.Write(sf.FileHeaderBytes);

@@ -79,7 +79,7 @@ namespace Tests
         public void SaveTracesWritesAReadableFile()
         {
             string dir = SegyHelper.TempDir();
-            string fn = SegyHelper.Write(dir, "in.sgy", 1, 3);
+            string fn = SegyHelper.Write(dir, "in.sgy", 3, 3);
             SegyFile sf = new SegyFile();
             sf.OpenFile(fn, 0, false, 0);
             ((Trass)sf.TrasList[1]).tr[0] = 1234.5f;
@@ -90,7 +90,7 @@ namespace Tests
             back.OpenFile(outName, 0, false, 0);
             Assert.Equal(3, back.TrasList.Count);
             Assert.Equal(1234.5f, ((Trass)back.TrasList[1]).tr[0]);
-            Assert.Equal(Sample(2, 9), ((Trass)back.TrasList[2]).tr[9]);
+            Assert.Equal(Math.Round(Sample(2, 9)), ((Trass)back.TrasList[2]).tr[9]);
         }
 
         [Fact]
@@ -117,11 +117,12 @@ namespace Tests
         public void MakeBinaryHeaderTakesIntervalAndLengthFromTrace()
         {
             SegyFile sf = new SegyFile();
+            sf.format = 5;
             sf.MakeBinaryHeader(SegyHelper.MakeTrace(0, 300, 4000));
             Assert.Equal(3600, sf.FileHeaderBytes.Length);
             Assert.Equal(4000, (sf.FileHeaderBytes[3216] << 8) | sf.FileHeaderBytes[3217]);
             Assert.Equal(300, (sf.FileHeaderBytes[3220] << 8) | sf.FileHeaderBytes[3221]);
-            Assert.Equal(1, sf.FileHeaderBytes[3225]);
+            Assert.Equal(5, sf.FileHeaderBytes[3225]);
         }
 
         [Fact]

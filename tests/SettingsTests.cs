@@ -103,7 +103,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ErrorDialogShowsTheMessageAndCancelCloses()
+        public void ErrorDialogShowsTheMessageAndCancelLeavesTheSettingsUsable()
         {
             string text = null;
             Timer t = new Timer();
@@ -116,10 +116,18 @@ namespace Tests
                 text = C(f, "txt_Box").Text;
                 ((Button)C(f, "but_Cancel")).PerformClick();
             };
-            t.Start();
-            Err_Send es = new Err_Send("bad header in line 7");
+            bool enabled = false;
+            Settings2 s = Start();
+            s.Shown += delegate
+            {
+                t.Start();
+                new Err_Send("bad header in line 7");
+                enabled = s.Enabled;
+                s.DialogResult = DialogResult.Cancel;
+            };
+            s.ShowDialog();
             Assert.StartsWith("bad header in line 7\n\n" + Environment.MachineName + "\n", text);
-            Assert.True(es.IsDisposed);
+            Assert.True(enabled);
         }
     }
 }

@@ -157,14 +157,14 @@ namespace ViewSpectr3
         void but_OK_Click(object sender, EventArgs e)
         {
             Email1(serv1, from1,to1, txt_Box.Text, subj1, user1, pass1);
-            // The form is disposed after the send attempt, whether the send succeeded or not.
-            this.Dispose();
+            // The form is closed after the send attempt, whether the send succeeded or not.
+            this.Close();
         }
         
         // Cancel
         void but_Cancel_Click(object sender, EventArgs e)
         {
-            this.Dispose();
+            this.Close();
         }
         
         string GetCompInfo()

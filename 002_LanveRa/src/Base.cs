@@ -323,7 +323,11 @@ namespace LanveRa
                         return;
                     }
                     // the file header goes once, at the start of the output
-                    if (strm.BaseStream.Position == 0) strm.BaseStream.Write(sy.FileHeaderBytes, 0, 3600);
+                    if (strm.BaseStream.Position == 0)
+                    {
+                        sy.SetWriteFormat();
+                        strm.BaseStream.Write(sy.FileHeaderBytes, 0, 3600);
+                    }
                 }
                 if (id != pos.id)
                 {
@@ -1428,9 +1432,10 @@ namespace LanveRa
             Y1 = Y2;
             X1 = X2;
             b = a = Y2;
-            if (arrLinesIn.Count < Xsize)
+            if (arrLinesIn.Count <= Xsize)
             {
-                a = b + arrLinesIn.Count - 1;
+                b = 0;
+                a = arrLinesIn.Count - 1;
             }
             else if (Xsize > 1)
             {
@@ -1443,9 +1448,10 @@ namespace LanveRa
             }
 
             d = c = X2;
-            if (arrLinesCross.Count < Ysize)
+            if (arrLinesCross.Count <= Ysize)
             {
-                c = d + arrLinesCross.Count - 1;
+                d = 0;
+                c = arrLinesCross.Count - 1;
             }
             else
             {

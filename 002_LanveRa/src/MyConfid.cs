@@ -419,8 +419,8 @@ namespace LanveRa {
 							arrConfigValues.Add(my);
 							if(l != null) {
 								again = true;
-								continue;
 							}
+							continue;
 						}
 					
 						arrConfigValues.Add(my);

@@ -90,7 +90,7 @@ namespace LanveRa
         private void buttonCancel_Click(object sender, EventArgs e)
         {
             saveConf();
-            base.Dispose();
+            base.Close();
         }
 
         private void buttonOK_Click(object sender, EventArgs e)
@@ -255,14 +255,14 @@ namespace LanveRa
         {
             buttonOK.Enabled = true;
             // On failure the dialog stays open with the message shown, so the user can change
-            // inputs and retry; on success the form is disposed.
+            // inputs and retry; on success the form is closed.
             if (e.Error != null)
             {
                 MessageBox.Show(e.Error.Message);
             }
             else
             {
-                base.Dispose();
+                base.Close();
             }
         }
         private void w_DoWork(object sender, DoWorkEventArgs e)

@@ -417,6 +417,7 @@ namespace LanveRa
             // A binary header is built from the first trace only when none was loaded. In that
             // case TrasList must hold at least one trace.
             if(FileHeaderBytes==null)MakeBinaryHeader((Trass)TrasList[0]);
+            SetWriteFormat();
             br.Write(FileHeaderBytes);
             for(int i=0; i<TrasList.Count; i++)
                 ((Trass)TrasList[i]).Write(br.BaseStream,format);
@@ -428,6 +429,7 @@ namespace LanveRa
         public void SaveFonTraces(string m_FileName)
         {
             BinaryWriter br=new BinaryWriter(File.Open(m_FileName,FileMode.Create));
+            SetWriteFormat();
             br.Write(FileHeaderBytes);
             for(int i=0;i<FonTrasList.Count;i++)
                 ((Trass)FonTrasList[i]).Write(br.BaseStream,format);
@@ -489,14 +491,11 @@ namespace LanveRa
             BinHeader[9]=(short)dt;
             BinHeader[10]=(short)Len;
             BinHeader[11]=(short)Len;
-            BinHeader[12]=(short)format;
+            BinHeader[12]=(short)(format==5?5:1);
             BinHeader[0]=1;
             BinHeader[2]=1;
             BinHeader[4]=1;
             BinHeader[6]=1;
-            // This overwrites the format written just above, so the saved header always states
-            // format 1.
-            BinHeader[12]=1;
             BinHeader[14]=1;
             BinHeader[26]=1;
             FileHeaderBytes=new byte[3600];
@@ -511,6 +510,15 @@ namespace LanveRa
                 FileHeaderBytes[3200+2*i]=cr[0];
                 FileHeaderBytes[3200+2*i+1]=cr[1];
             }
+        }
+
+        /// <summary>
+        /// ставит в заголовок формат, в котором Trass.Write пишет трассы: 5 или 1
+        /// </summary>
+        public void SetWriteFormat()
+        {
+            FileHeaderBytes[3224]=0;
+            FileHeaderBytes[3225]=(byte)(format==5?5:1);
         }
 
         private ArrayList GetArrPos(string name)

@@ -111,6 +111,7 @@ namespace LanveRa
         private void but_SetDefault_Click(object sender, EventArgs e)
         {
             this.DefaultStruct.Clear();
+            this.arrSegyStruct.Clear();
             this.FillDefault();
             this.ModifyList.Clear();
             File.Delete(this.WorkDir + "\\ModifyList.cfg");

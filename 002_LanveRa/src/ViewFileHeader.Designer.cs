@@ -256,6 +256,7 @@ namespace LanveRa
         {
             SegyFile sl = new SegyFile();
             sl.arrSegyStruct = cgs.segystru;
+            sl.GetFormat(filename);
            
             bool ret = true;
             ArrayList arrTrace = new ArrayList();
