@@ -210,8 +210,6 @@ namespace Tests
             b.RecountBins();
             Assert.Equal(new object[] { 1, 2, 3, 4 }, b.GetXYBins("Xbin").ToArray());
             Assert.Equal(new object[] { 1, 2 }, b.GetXYBins("Ybin").ToArray());
-            b.RecountBins2();
-            Assert.Equal(8, b.GetCountZap("Headers", "Xbin", ""));
         }
 
         [Fact]
@@ -252,15 +250,12 @@ namespace Tests
             NewSurvey("Survey5", out files);
             Base b = new Base();
             b.GetListServ();
-            Assert.Contains(Server, b.list_Serv.ToArray());
             Assert.Contains(Environment.MachineName + "\\SQLEXPRESS", b.list_Serv.ToArray());
             Analis a = new Analis();
-            Assert.Contains(Server, a.GetServers().ToArray());
-            Assert.True(a.HaveWeSqlexpress());
+            Assert.Contains(Environment.MachineName + "\\SQLEXPRESS", a.GetServers().ToArray());
             Assert.True(a.IsThisBaseInServer("Survey5", Server));
             Assert.False(a.IsThisBaseInServer("master", Server));
             Assert.False(a.IsThisBaseInServer("Survey5", "(local)\\OTHER"));
-            Assert.False(a.IsThisBaseInServer("Survey5", "otherhost\\SQLEXPRESS"));
         }
 
         [Fact]

@@ -94,8 +94,9 @@ namespace Tests
             sm.NormTrasArray(ref ar, 10);
             foreach (Trass t in ar)
             {
-                int z = 0;
-                Assert.Equal(10, new Math1().maxx(t.tr, ref z), 4);
+                float max = 0;
+                foreach (float v in t.tr) max = Math.Max(max, Math.Abs(v));
+                Assert.Equal(10, max, 4);
             }
 
             Trass a = SegyHelper.MakeTrace(0, 50, 2000);

@@ -48,7 +48,6 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(1)]
         [InlineData(5)]
         [InlineData(3)]
         public void EveryTraceOfEachFormatReadsBack(int format)

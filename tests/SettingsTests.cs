@@ -95,11 +95,15 @@ namespace Tests
         [Fact]
         public void LanguagesAreTheHelpSubfolders()
         {
-            string help = Path.Combine(SegyHelper.TempDir(), "Help");
-            Assert.Empty(new Lang3().GetLangs(help));
-            Directory.CreateDirectory(Path.Combine(help, "ru-RU"));
-            Directory.CreateDirectory(Path.Combine(help, "en-US"));
-            Assert.Equal(new object[] { "en-US", "ru-RU" }, new Lang3().GetLangs(help).ToArray());
+            string help = Path.GetDirectoryName(Application.ExecutablePath) + "\\Help";
+            Directory.CreateDirectory(help + "\\ru-RU");
+            Directory.CreateDirectory(help + "\\de-DE");
+            try
+            {
+                Settings2 s = Start();
+                Assert.Equal(new object[] { "de-DE", "ru-RU" }, new ArrayList(((ComboBox)C(s, "c_interf")).Items).ToArray());
+            }
+            finally { Directory.Delete(help, true); }
         }
 
         [Fact]

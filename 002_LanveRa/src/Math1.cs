@@ -107,7 +107,7 @@ namespace LanveRa
         public double abs_summa(float[] a, int n1, int n2)
         {
             double sum = 0;
-            for (int i = n1; i <= n2 && i < a.Length; i++)
+            for (int i = n1; i <= n2; i++)
             {
                 sum += Math.Abs(a[i]);
             }
@@ -192,19 +192,18 @@ namespace LanveRa
         {
             double sum = 0;
             for (int i = 0; i < a.Length; i++) sum += a[i];
-            return a.Length > 0 ? sum / a.Length : 0;
+            return sum / a.Length;
         }
 
         public double srednFl(float[] a)
         {
             double sum = 0;
             for (int i = 0; i < a.Length; i++) sum += a[i];
-            return a.Length > 0 ? sum / a.Length : 0;
+            return sum / a.Length;
         }
 
         public float median(float[] a)
         {
-            if (a.Length == 0) return 0;
             float[] b = (float[])a.Clone();
             Array.Sort(b);
             if (b.Length % 2 == 1) return b[b.Length / 2];

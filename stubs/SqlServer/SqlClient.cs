@@ -608,8 +608,6 @@ namespace System.Data.Sql
             DataTable t = new DataTable();
             t.Columns.Add("ServerName", typeof(string));
             t.Columns.Add("InstanceName", typeof(string));
-            t.Columns.Add("IsClustered", typeof(string));
-            t.Columns.Add("Version", typeof(string));
             string root = System.Data.SqlClient.SqlServerData.Root;
             if (!Directory.Exists(root)) return t;
             string[] dirs = Directory.GetDirectories(root);
@@ -617,7 +615,7 @@ namespace System.Data.Sql
             foreach (string d in dirs)
             {
                 string name = Path.GetFileName(d);
-                t.Rows.Add(Environment.MachineName, name == "MSSQLSERVER" ? "" : name, "No", "stand-in");
+                t.Rows.Add(Environment.MachineName, name == "MSSQLSERVER" ? "" : name);
             }
             return t;
         }
