@@ -491,7 +491,7 @@ namespace LanveRa
             BinHeader[9]=(short)dt;
             BinHeader[10]=(short)Len;
             BinHeader[11]=(short)Len;
-            BinHeader[12]=(short)(format==5?5:1);
+            BinHeader[12]=(short)format;
             BinHeader[0]=1;
             BinHeader[2]=1;
             BinHeader[4]=1;
