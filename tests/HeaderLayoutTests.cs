@@ -42,6 +42,7 @@ namespace Tests
             sd.Run2();
 
             DataGridView v = Grid(shown);
+            Assert.Equal(5, v.ColumnCount);
             string[] rows = new string[2];
             for (int i = 0; i < rows.Length; i++)
                 rows[i] = v.Rows[i].Cells[0].Value + " " + v.Rows[i].Cells[1].Value + " " + v.Rows[i].Cells[4].Value;

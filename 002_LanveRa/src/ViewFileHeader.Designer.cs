@@ -283,6 +283,7 @@ namespace LanveRa
                     t1.InitFromTrass(sl.traceOne);
                     arrTrace.Add(t1);
                 }
+                else break;
             }
             sl.Dispose();
             return arrTrace;
