@@ -19,9 +19,11 @@ namespace Tests
             return f.ShowDialog();
         }
 
-        static Settings2 Start()
+        // controls a form of the program could hold, put first in the dialog
+        static Settings2 Start(params Control[] added)
         {
             Settings2 s = new Settings2();
+            foreach (Control c in added) { s.Controls.Add(c); s.Controls.SetChildIndex(c, 0); }
             s.LoadParam();
             Hashtable hs = s.hs;
             s.Init2(ref hs);
@@ -34,8 +36,16 @@ namespace Tests
             string cfg = Application.UserAppDataPath + "\\" + Path.GetFileNameWithoutExtension(Application.ExecutablePath) + ".cfg";
             File.Delete(cfg);
 
-            Settings2 s = Start();
+            DataGridView grid = new DataGridView();
+            grid.Name = "g_Test";
+            grid.ColumnCount = 2;
+            RadioButton radio = new RadioButton();
+            radio.Name = "r_Test";
+            radio.Checked = true;
+            Settings2 s = Start(grid, radio);
             Assert.Equal("-15", C(s, "c_View_Gain").Text);
+            s.list_Files.Add("/tmp/my data/a.sgy");
+            ((ListBox)C(s, "listBoxFiles")).DataSource = s.list_Files;
             Assert.Equal("Spectrums", C(s, "c_SpecFolder").Text);
             Assert.True(((CheckBox)C(s, "c_ViewSpectr")).Checked);
             C(s, "c_View_Gain").Text = "-21";
@@ -47,8 +57,12 @@ namespace Tests
             Assert.Equal(-1, s.r_Run);
             Assert.True(File.Exists(cfg));
 
-            Settings2 s2 = Start();
+            RadioButton radio2 = new RadioButton();
+            radio2.Name = "r_Test";
+            Settings2 s2 = Start(radio2);
             Assert.Equal("-21", C(s2, "c_View_Gain").Text);
+            Assert.True(radio2.Checked);
+            Assert.Equal(new object[] { "/tmp/my data/a.sgy" }, new ArrayList(((ListBox)C(s2, "listBoxFiles")).Items).ToArray());
             Assert.Equal("5", C(s2, "c_View_Begin").Text);
             Assert.True(((CheckBox)C(s2, "c_DrawGrid")).Checked);
             Assert.Equal(1, ((ComboBox)C(s2, "c_interf")).SelectedIndex);
@@ -70,6 +84,8 @@ namespace Tests
             tp.Time = 840;
             tp.Discret = 2;
             Hashtable h = new Hashtable();
+            h["c_Color_R"] = "0";
+            h["c_Color_int"] = Color.Blue.ToArgb().ToString();
             s.Init3(ref h, tp, Color.Red);
             Assert.Equal("120", C(s, "c_CDP").Text);
             Assert.Equal("840", C(s, "c_Time").Text);

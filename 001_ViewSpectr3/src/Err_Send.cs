@@ -193,15 +193,17 @@ namespace ViewSpectr3
             try
             {
                 // устанавливаем объект, через который мы будем отправлять мыло
-                SmtpClient objSmtp = new SmtpClient(server7);
-                objSmtp.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
-                // Credentials are attached only for a non-empty password. Both branches here set
-                // it empty.
-                if (pass1.Length > 0)
+                using (SmtpClient objSmtp = new SmtpClient(server7))
                 {
-                    objSmtp.Credentials = new System.Net.NetworkCredential(user1, pass1);
+                    objSmtp.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
+                    // Credentials are attached only for a non-empty password. Both branches here set
+                    // it empty.
+                    if (pass1.Length > 0)
+                    {
+                        objSmtp.Credentials = new System.Net.NetworkCredential(user1, pass1);
+                    }
+                    objSmtp.Send(f, t, s, b);
                 }
-                objSmtp.Send(f, t, s, b);
             }
             catch (Exception ex)
             {

@@ -60,8 +60,8 @@ namespace ViewSpectr3 {
 				if (hs.ContainsKey("listBoxFiles")) hs["listBoxFiles"] = "";
 				pictureBox1.BackColor=c;
 
-				// The picked point is written into hs before ParamToForm runs at the end, so the
-				// reapplied values match the point rather than older stored ones.
+				// The picked point and its colour are written into hs before ParamToForm runs at the
+				// end, so the reapplied values match them rather than older stored ones.
 				if (h.ContainsKey("c_CDP")) hs["c_CDP"]=tp.TraceNum.ToString();
 				else hs.Add("c_CDP",tp.TraceNum.ToString());
 				c_CDP.Text = tp.TraceNum.ToString();
@@ -80,6 +80,10 @@ namespace ViewSpectr3 {
 				// ToArgb packs alpha, red, green and blue into one int; opaque pure red gives
 				// -65536, and FromArgb of that number rebuilds the same colour.
 				c_Color_int.Text = c.ToArgb().ToString();
+				hs["c_Color_R"]=c_Color_R.Text;
+				hs["c_Color_G"]=c_Color_G.Text;
+				hs["c_Color_B"]=c_Color_B.Text;
+				hs["c_Color_int"]=c_Color_int.Text;
 				
 				if(c_Color_int.Text.Length>0) {
 					int c1 = Convert.ToInt32(c_Color_int.Text);
@@ -94,8 +98,7 @@ namespace ViewSpectr3 {
 				if (hs.Contains("c_Key")) 
 					this.c_Key.Text = (string)hs["c_Key"];
 
-				// ParamToForm runs last, so any stored key in hs, such as c_Color_R, overwrites
-				// the text fields set above from the colour argument.
+				// ParamToForm runs last; the point and colour keys in hs now hold the values above.
 				this.ParamToForm();
 				
 			} catch (Exception ex) {
@@ -138,6 +141,7 @@ namespace ViewSpectr3 {
 					if(con1.GetType().Name=="GroupBox")   continue;
 
 					str1=con1.Name;
+					str2="";
 					if(con1.GetType().Name=="TextBox")  {
 						str2=con1.Text;
 					}
@@ -173,9 +177,9 @@ namespace ViewSpectr3 {
 						string s1="";
 						for(int j=0;j<((ListBox)con1).Items.Count;j++)  {
 							s1+=((ListBox)con1).Items[j].ToString();
-							// Items are joined with single spaces, so a file path that contains a
-							// space comes back as several entries when the value is read again.
-							if(j<((ListBox)con1).Items.Count-1) s1+=" ";  
+							// Items are joined with '|', which no file path holds, so a path with a
+							// space comes back as one entry.
+							if(j<((ListBox)con1).Items.Count-1) s1+="|";  
 						}
 						str2=s1;
 					}
@@ -188,6 +192,8 @@ namespace ViewSpectr3 {
 							string ss2="";
 							for(int nc=0;nc<ncol;nc++) {
 								string ss3="";
+								// an empty cell, such as those of the grid's new-entry row, holds null
+								if(((DataGridView)con1).Rows[nr].Cells[nc].Value==null) continue;
 								if(((DataGridView)con1).Columns.GetType() == Type.GetType("bool")) {
 									ss3=((DataGridView)con1).Rows[nr].Cells[nc].Value.ToString();
 								}
@@ -206,8 +212,7 @@ namespace ViewSpectr3 {
 						}
 						str2=ss;
 					}
-					// str2 is never reset between controls, so a control whose type is not handled
-					// here is saved with the previous control's value.
+					// A control whose type is not handled here leaves str2 empty and is not saved.
 					if(str1!="" && str2!="")  
 						hs.Add(str1,str2);
 				} //for
@@ -346,8 +351,8 @@ namespace ViewSpectr3 {
 					}
 					if(con1.GetType().Name=="RadioButton") {
 						// A radio button is only ever switched on here, never off; the value saved
-						// for it is "True" or "False", and "True" does not match this test.
-						if(ParamValue=="true") {
+						// for it is "True" or "False".
+						if(ParamValue=="true" || ParamValue=="True") {
 							((RadioButton)con1).Checked=true;
 						}
 					}
@@ -356,7 +361,7 @@ namespace ViewSpectr3 {
 						((ComboBox)con1).Text=ParamValue;
 					}
 					if(con1.GetType().Name=="ListBox") {
-						string[] ss=ParamValue.Split(' ');
+						string[] ss=ParamValue.Split('|');
 						for(int j=0;j<ss.Length;j++) {
 							if(ss[j].Length==0) continue;
 							((ListBox)con1).Items.Add(ss[j]);
