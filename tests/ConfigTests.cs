@@ -65,6 +65,12 @@ namespace Tests
             c.LogSave("one");
             c.LogSave("two");
             Assert.Equal(new string[] { "one", "two" }, File.ReadAllLines(Path.Combine(dir, c.LogName)));
+            MyConfid lost = new MyConfid();
+            lost.WorkDir = Path.Combine(dir, "none");
+            System.Threading.Thread lt = new System.Threading.Thread(() => lost.LogSave("three"));
+            lt.IsBackground = true;
+            lt.Start();
+            Assert.True(lt.Join(10000));   // a folder that does not exist loses the line, and LogSave returns
         }
 
         [Fact]
@@ -77,10 +83,13 @@ namespace Tests
             TrackBar tb;
             Form f = ParamForm(100, out t, out cb, out tb);
             Param_Form pf = new Param_Form();
+            MessageBoxes mb = new MessageBoxes();
             pf.LoadParam(f.Controls);
             t.Text = "line 12 west";
             cb.Checked = true;
             tb.Value = 40;
+            ((ListBox)f.Controls["c_Files"]).Items.AddRange(new object[] { "/data/line 12.sgy", "b.sgy" });
+            ((DataGridView)f.Controls["c_Grid"]).Rows.Add("1", "north");
             pf.SaveParam();
 
             TextBox t2;
@@ -88,6 +97,12 @@ namespace Tests
             TrackBar tb2;
             Form f2 = ParamForm(10, out t2, out cb2, out tb2);
             new Param_Form().LoadParam(f2.Controls);
+            mb.Dispose();
+            Assert.Empty(mb.Texts);
+            Assert.Equal(new object[] { "/data/line 12.sgy", "b.sgy" }, new ArrayList(((ListBox)f2.Controls["c_Files"]).Items).ToArray());
+            DataGridView g2 = (DataGridView)f2.Controls["c_Grid"];
+            Assert.Equal(2, g2.Rows.Count);   // the saved row and the new-entry row
+            Assert.Equal("north", g2.Rows[0].Cells[1].Value);
             Assert.Equal("line 12 west", t2.Text);
             Assert.True(cb2.Checked);
             Assert.Equal(100, tb2.Maximum);
@@ -103,7 +118,8 @@ namespace Tests
             tb = new TrackBar { Name = "c_Gain", Minimum = 0, Maximum = max };
             Panel p = new Panel { Name = "panel1" };
             p.Controls.Add(tb);
-            f.Controls.AddRange(new Control[] { t, cb, p });
+            DataGridView g = new DataGridView { Name = "c_Grid", ColumnCount = 2 };
+            f.Controls.AddRange(new Control[] { new ComboBox { Name = "c_Empty" }, t, cb, new ListBox { Name = "c_Files" }, g, p });
             return f;
         }
 

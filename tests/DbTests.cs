@@ -232,6 +232,12 @@ namespace Tests
             Assert.True(b.AddOneTrace(files[1], extra, 3600));
             Assert.Equal(9, b.GetCountZap("Headers", "PVnum", ""));
             Assert.Equal(1, b.GetCountZap("Headers", "PVnum", "PVnum=9"));
+            MessageBoxes mb = new MessageBoxes();
+            b.freeSqlCommand("DELETE FROM Headers WHERE Xbin=11 AND Ybin=20");   // a bin with no traces
+            mb.Dispose();
+            ArrayList fold = b.GetOneOffset(200, "Xbin", 11);
+            Assert.Equal(new object[] { 6 }, Nums(fold));
+            Assert.Equal(SegyHelper.MakeTrace(5, 20, 2000).tr[4], ((Trass)fold[0]).tr[4]);
 
             b.DeleteFile(files[0]);
             Assert.Equal(new object[] { files[1] }, b.GetFileNamesFromBase().ToArray());
@@ -276,6 +282,7 @@ namespace Tests
                 DataGridView g = (DataGridView)nb.Controls["dataGridView1"];
                 foreach (DataGridViewRow r in g.Rows)
                     if (Array.IndexOf(used, r.Cells[0].Value) >= 0) r.Cells[4].Value = "True";
+                g.Rows.Add("Extra");   // a row with a name alone
                 ((Button)nb.Controls["but_Server"]).PerformClick();
                 nb.Controls["m_NewBaseName"].Text = "Survey6";
                 ((Button)nb.Controls["buttonOK"]).PerformClick();
@@ -286,7 +293,7 @@ namespace Tests
             Assert.Equal(new object[] { "Finish" }, mb.Texts.ToArray());
             Assert.Equal(Server, nb.cgs.param.Serv_Name);
             string[] cfg = File.ReadAllLines(pn.m_WorkDir + "\\BaseFields.cfg");
-            Assert.Equal(FieldNames().Length, cfg.Length);
+            Assert.Equal(FieldNames().Length + 1, cfg.Length);
             Assert.Contains("Xbin short " + (Array.IndexOf(FieldNames(), "Xbin") + 1) + " 2 True", cfg);
 
             Base b = new Base();
@@ -300,6 +307,20 @@ namespace Tests
             again.Init(pn);
             DataGridView g2 = (DataGridView)again.Controls["dataGridView1"];
             Assert.Equal("True", g2.Rows[Array.IndexOf(FieldNames(), "Xbin")].Cells[4].Value);
+
+            // with no work folder the layout is kept beside the executable, and read back from there
+            string exeCfg = Path.GetDirectoryName(Application.ExecutablePath) + "\\BaseFields.cfg";
+            File.Delete(exeCfg);
+            NewBase noDir = new NewBase();
+            noDir.cgs = new MyConfid();
+            noDir.Init(new Param_Net());
+            ((DataGridView)noDir.Controls["dataGridView1"]).Rows[0].Cells[4].Value = "True";
+            noDir.saveConf();
+            NewBase noDir2 = new NewBase();
+            noDir2.cgs = new MyConfid();
+            noDir2.Init(new Param_Net());
+            File.Delete(exeCfg);
+            Assert.Equal("True", ((DataGridView)noDir2.Controls["dataGridView1"]).Rows[0].Cells[4].Value);
         }
 
         static string[] FieldNames()

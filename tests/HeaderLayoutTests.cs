@@ -24,6 +24,7 @@ namespace Tests
             string dir = SegyHelper.TempDir();
             string fn = SegyHelper.Write(dir, "h.sgy", 3, 4);
             ViewFileHeader shown = null;
+            bool openAfterBadNumber = false;
             SegyStructDef sd = new SegyStructDef();
             sd.WorkDir = dir;
             sd.Checked_File = fn;
@@ -37,9 +38,19 @@ namespace Tests
                 foreach (Form f in Application.OpenForms)
                     if (f is ViewFileHeader) shown = (ViewFileHeader)f;
                 g.Rows[Row(g, "Opt30")].Cells[1].Value = "236";
+                g.Sort(g.Columns[0], System.ComponentModel.ListSortDirection.Descending);   // a click on the name header
+                DataGridViewCell len = g.Rows[Row(g, "CDP")].Cells[2];
+                len.Value = "four";
+                ((Button)sd.Controls["but_OK"]).PerformClick();
+                openAfterBadNumber = sd.Visible;
+                len.Value = "4";
                 ((Button)sd.Controls["but_OK"]).PerformClick();
             };
+            MessageBoxes mb = new MessageBoxes();
             sd.Run2();
+            mb.Dispose();
+            Assert.True(openAfterBadNumber);
+            Assert.Single(mb.Texts);
 
             DataGridView v = Grid(shown);
             Assert.Equal(5, v.ColumnCount);

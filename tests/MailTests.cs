@@ -41,11 +41,12 @@ namespace Tests
         [Fact]
         public void MailOutDeliversOverRawSmtp()
         {
-            string text = "trace 17 unreadable " + Guid.NewGuid();
+            string text = "Reason: trace 17 unreadable " + Guid.NewGuid();
             new MyConfid().mail_out("localhost", text);
             string m = Delivered(text);
             Assert.NotNull(m);
             Assert.Contains("Error in ViewSpectr", m);
+            Assert.Contains(text, m.Substring(m.IndexOf("\n\n")));   // in the body, not taken for a header
         }
     }
 }

@@ -13,11 +13,10 @@ namespace Tests
         public void JobTravelsBetweenTwoNodes()
         {
             WorkData w = new WorkData();
-            w.UpdatePath = "upd";
+            w.UpdatePath = "upd Проект";
             w.ID = 31;
             w.RetData = true;
             w.data = new ArrayList();
-            w.data.Add(1);
             w.jobs = new ArrayList();
             JobStru j = new JobStru();
             j.Name = "AddStep";
@@ -39,7 +38,7 @@ namespace Tests
             Assert.True(t.Join(20000));
             Assert.True(sent);
             Assert.Equal(Dns.GetHostName(), taker);
-            Assert.Equal("upd", got.UpdatePath);
+            Assert.Equal("upd Проект", got.UpdatePath);
             Assert.Equal(31, got.ID);
             Assert.True(got.RetData);
             JobStru gj = (JobStru)got.jobs[0];

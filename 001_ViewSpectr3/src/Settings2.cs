@@ -158,7 +158,7 @@ namespace ViewSpectr3 {
 						str2=((CheckBox)con1).Checked.ToString();
 					}
 					if(con1.GetType().Name=="ComboBox")    {
-						// An empty combo box stores its first item, which throws when the list is
+						// An empty combo box stores its first item, or nothing when the list is
 						// empty. It is added and skipped at once, because the shared test below
 						// would reject an empty value.
 						if(((ComboBox)con1).Text==null)  {
@@ -166,6 +166,7 @@ namespace ViewSpectr3 {
 							hs.Add(str1,str2);
 							continue;
 						} else if(((ComboBox)con1).Text.Length==0) {
+							if(((ComboBox)con1).Items.Count==0) continue;
 							str2=(string)((ComboBox)con1).Items[0];
 							hs.Add(str1,str2);
 							continue;

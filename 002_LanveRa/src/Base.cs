@@ -2375,6 +2375,7 @@ namespace LanveRa
                     Xbin = lin;
                 }
                 ArrayList arrOneBin = GetOneBin(Xbin, Ybin, 1, 1);
+                if (arrOneBin == null) continue;   // a bin with no traces
                 int iAdress = 0;
                 int min_off = System.Math.Abs(offs - (int)((Trass)arrOneBin[0]).Header["Distance"]);
                 for (int j = 0; j < arrOneBin.Count; j++)
@@ -2387,6 +2388,7 @@ namespace LanveRa
                     }
                 }
                 arrOneFold.Add((Trass)arrOneBin[iAdress]);
+                arrOneBin.RemoveAt(iAdress);   // the chosen trace keeps its samples
                 arrTrasClear(arrOneBin);
                 arrOneBin.Clear();
 

@@ -58,7 +58,8 @@ namespace LanveRa
                 wData.jobs.RemoveAt(j + 1);
             }
             //---------------
-            while (res != null)
+            // One pass through the chain: each module takes the result of the one before it.
+            if (res != null)
             {
                 for (int j = 0; j < wData.jobs.Count; j++)
                 {

@@ -328,7 +328,7 @@ namespace LanveRa
         {
             // Fills sin(pi/N) for N = 1, 2, 4, … up to 4·Len, so index i holds sin(pi / 2^i).
             int i = 0, N = 1;
-            SineTable = new double[Len];
+            SineTable = new double[Log2(Len << 2) + 1];
             while (N <= (Len << 2))
             {
                 SineTable[i] = (Math.Sin(System.Math.PI / N));

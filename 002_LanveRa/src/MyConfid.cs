@@ -696,9 +696,11 @@ namespace LanveRa {
 					}
 
 					StreamWriter outfile=null;
-					// Retries until the file opens, which covers another writer briefly holding
-					// it.
-					while(outfile == null) {
+					int tries=0;
+					// Retries up to 100 times, which covers another writer briefly holding it; a
+					// folder that does not exist or a file that cannot be written loses the message.
+					while(outfile == null && tries<100) {
+						tries++;
 						try {
 							outfile = new StreamWriter(fullname, true);
 							outfile.WriteLine(str);
@@ -707,7 +709,7 @@ namespace LanveRa {
 							string str1 = e.ToString();
 						}
 					}
-					outfile.Close();
+					if(outfile != null) outfile.Close();
 				}
 
 		}
@@ -762,6 +764,7 @@ namespace LanveRa {
 			sb.AppendFormat(Environment.NewLine);
 			sb.AppendFormat("X-Mailer: C# Mailer Example(http://www.aspemporium.com/)");
 			sb.AppendFormat(Environment.NewLine);
+			sb.AppendFormat(Environment.NewLine);				// a blank line ends the headers
 			sb.Append(te);   						                // append client message
 			sb.AppendFormat(Environment.NewLine);
 			body = sb.ToString();

@@ -55,9 +55,10 @@ namespace LanveRa
                 string str = "";
                 // Cells are joined with single spaces in column order, so names and values must
                 // not contain spaces or the split in SetCgsArrConfig shifts every later column.
+                // An empty cell is written as an empty part.
                 for (int j = 0; j < dgr.Cells.Count; j++)
                 {
-                    str += dgr.Cells[j].Value.ToString();
+                    str += Convert.ToString(dgr.Cells[j].Value);
                     if (j < dgr.Cells.Count - 1) str += " ";
                 }//for
                 arrFields.Add(str);
@@ -80,9 +81,10 @@ namespace LanveRa
                     confidct.name = supstr[0];
                     confidct.sect = "BaseFields";
                     // Each stored line holds the grid columns Name, Type, SegyWd, LenWd, Use in
-                    // that order; the value kept here is SegyWd, LenWd and Use. For example
-                    // "Field1 int 3 4 False" becomes name "Field1" with value "3 4 False". A line
-                    // with fewer than five space-separated parts throws here.
+                    // that order; the value kept here is Type, LenWd and Use, the order in which
+                    // Base reads it. For example "Field1 int 3 4 False" becomes name "Field1" with
+                    // value "int 4 False". A line with fewer than five space-separated parts
+                    // throws here.
                     confidct.val = supstr[1] + " " + supstr[3] + " " + supstr[4];
                     cgs.arrConfigValues.Add(confidct);
                 }
@@ -166,10 +168,9 @@ namespace LanveRa
         public bool loadConf()
         {
             string str = null;
-            // loadConf reads from m_WorkDir as it is, while saveConf falls back to the executable
-            // folder when m_WorkDir is empty, so with no work dir a saved file is not read back
-            // from the same place.
+            // As in saveConf, an empty m_WorkDir means the executable folder.
             string fileName = par_net.m_WorkDir + @"\BaseFields.cfg";
+            if (String.IsNullOrEmpty(par_net.m_WorkDir)) fileName = Path.GetDirectoryName(Application.ExecutablePath) + @"\BaseFields.cfg";
             bool hh = File.Exists(fileName);
 
             if (hh == false) return false;
@@ -280,7 +281,7 @@ namespace LanveRa
             // and every file loaded into it use the grid as it was saved on OK.
             SetCgsArrConfig();
             bs.Serv_Name = param.Serv_Name;
-            bs.NewBase(m_NewBaseName.Text);
+            bs.NewBase(param.Base_Name);   // the name OK took from m_NewBaseName
            
 
             string suss = "Wait First file";

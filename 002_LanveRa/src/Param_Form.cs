@@ -112,10 +112,8 @@ namespace LanveRa
                                                 {
                                                         if (((ComboBox)contr).Text == null)
                                                         {
-                                                                // An empty ComboBox falls back to its first item. If
-                                                                // the list has no items, this throws, and the outer
-                                                                // catch ends the whole scan, so controls not yet
-                                                                // visited are not saved.
+                                                                // An empty ComboBox falls back to its first item; one
+                                                                // with no items either is not saved.
                                                                 fpar.ParamValue = (string)((ComboBox)contr).Items[0];
                                                                 arrParam.Add(fpar);
 
@@ -126,6 +124,8 @@ namespace LanveRa
                                                         }
                                                         else if (((ComboBox)contr).Text.Length == 0)
                                                         {
+                                                                if (((ComboBox)contr).Items.Count == 0)
+                                                                        continue;
                                                                 fpar.ParamValue = (string)((ComboBox)contr).Items[0];
                                                                 arrParam.Add(fpar);
 
@@ -146,13 +146,12 @@ namespace LanveRa
                                                         string arr="";
                                                         for (int i = 0; i < ((ListBox)contr).Items.Count; ++i)
                                                         {
-                                                                // Items are joined with single spaces. An item that
-                                                                // itself contains a space comes back as two items
-                                                                // after loading.
+                                                                // Items are joined with '|', which no file path holds,
+                                                                // so an item with a space comes back whole.
                                                                 arr += ((ListBox)contr).Items[i].ToString();
                                                                 
                                                                 if (i < ((ListBox)contr).Items.Count - 1)
-                                                                        arr += " ";
+                                                                        arr += "|";
                                                         }
                                                         fpar.ParamValue = arr;
                                                         if (fpar.ParamValue.Length > 0)
@@ -169,19 +168,21 @@ namespace LanveRa
                                                         string arr = "";
                                                         for (int i = 0; i < ((DataGridView)contr).Rows.Count; ++i)
                                                         {
+                                                                if (((DataGridView)contr).Rows[i].IsNewRow)   // the empty new-entry row
+                                                                        continue;
                                                                 string par = "";
                                                                 for (int col = 0; col < colscount; ++col)
                                                                 {
                                                                         string locpar="";
-                                                                        if (((DataGridView)contr).Columns.GetType() == System.Type.GetType("bool"))
+                                                                        if (((DataGridView)contr).Rows[i].Cells[col].Value is bool)
                                                                         {
                                                                                 locpar = ((DataGridView)contr).Rows[i].Cells[col].Value.ToString();
                                                                         }
-                                                                        if (((DataGridView)contr).Columns.GetType() == System.Type.GetType("int"))
+                                                                        if (((DataGridView)contr).Rows[i].Cells[col].Value is int)
                                                                         {
                                                                                 locpar = ((DataGridView)contr).Rows[i].Cells[col].Value.ToString();
                                                                         }
-                                                                        if (((DataGridView)contr).Columns.GetType() == System.Type.GetType("Text"))
+                                                                        if (((DataGridView)contr).Rows[i].Cells[col].Value is string)
                                                                         {
                                                                                 locpar = ((DataGridView)contr).Rows[i].Cells[col].Value.ToString();
                                                                         }
@@ -284,10 +285,11 @@ namespace LanveRa
                                         }
                                         if (contr.GetType().Name=="ListBox")
                                         {
-                                                // Items are appended without clearing the list
-                                                // first. Empty parts from doubled or trailing spaces
-                                                // are skipped.
-                                                string[] arr = fpar.ParamValue.Split(' ');
+                                                // The saved items replace the list's items, so the
+                                                // second pass of LoadParam adds none twice. Empty
+                                                // parts are skipped.
+                                                ((ListBox)contr).Items.Clear();
+                                                string[] arr = fpar.ParamValue.Split('|');
                                                 for (int i = 0; i < arr.Length; ++i )
                                                 {
                                                         if (arr[i].Length == 0)
@@ -302,6 +304,7 @@ namespace LanveRa
                                         {
                                                 string[] arr = fpar.ParamValue.Split(' ');
                                                 int ColsCount = ((DataGridView)contr).Columns.Count;
+                                                ((DataGridView)contr).Rows.Clear();   // the saved rows replace the grid's
                                                 // Integer division drops the trailing empty part.
                                                 // For example, 7 parts with 3 columns gives 2 rows.
                                                 // A grid with zero columns throws
@@ -408,7 +411,7 @@ namespace LanveRa
                                                                 }
                                                                 if (contr.GetType().Name == "ListBox")
                                                                 {
-                                                                        string[] arr = fpar.ParamValue.Split(' ');
+                                                                        string[] arr = fpar.ParamValue.Split('|');
                                                                         for (int k = 0; k < arr.Length; ++k)
                                                                         {
                                                                                 if (arr[k].Length == 0)
@@ -573,8 +576,8 @@ namespace LanveRa
 
                         // GetParam sets only the direct children of the stored collection, while
                         // ParamToForm walks the whole tree. Top-level controls are therefore set
-                        // by both passes. Text and check values simply end the same, but ListBox
-                        // and DataGridView items are appended on each pass.
+                        // by both passes. Text and check values simply end the same, and ListBox
+                        // and DataGridView contents are replaced by the second pass.
                         GetParam();
                         ParamToForm();  //устанавливаем в форму из arrParam
 

@@ -11,7 +11,8 @@ namespace LanveRa
     /// <summary>
     /// Dialog that edits the trace-header layout. DefaultStruct holds one entry per field, with
     /// both the current values and the Def_ values taken from the SegyStruct declaration. Grid row
-    /// i always shows DefaultStruct entry i, and the handlers below rely on that matching order.
+    /// i shows DefaultStruct entry i until a click on a column header sorts the grid, so O.K.
+    /// finds each field's row by its name.
     /// </summary>
     public class SegyStructDef : Form
     {
@@ -66,8 +67,8 @@ namespace LanveRa
 
         /// <summary>
         /// Reads every grid row back into DefaultStruct and rebuilds arrSegyStruct. It then saves
-        /// only the fields that differ from their defaults. Rows are read by position, so the grid
-        /// must still hold exactly DefaultStruct.Count rows in the same order.
+        /// only the fields that differ from their defaults. Each field's row is found by its name,
+        /// whatever order the grid is sorted in.
         /// </summary>
         private void but_OK_Click(object sender, EventArgs e)
         {
@@ -76,13 +77,25 @@ namespace LanveRa
             {
                 OneSegyField oneSegyField = (OneSegyField) this.DefaultStruct[index];
                 OneSegyTraceStruct oneSegyTraceStruct = new OneSegyTraceStruct();
-                string str1 = (string) this.dataGridView1.Rows[index].Cells[1].Value;
-                string str2 = (string) this.dataGridView1.Rows[index].Cells[2].Value;
-                string str3 = (string) this.dataGridView1.Rows[index].Cells[3].Value;
+                DataGridViewRow row = this.dataGridView1.Rows[index];
+                foreach (DataGridViewRow r in this.dataGridView1.Rows)
+                    if ((string) r.Cells[0].Value == oneSegyField.name) row = r;
+                string str1 = (string) row.Cells[1].Value;
+                string str2 = (string) row.Cells[2].Value;
+                string str3 = (string) row.Cells[3].Value;
                 // Convert.ToInt32 gives 0 for a null cell and throws FormatException for
-                // non-numeric text.
-                int int32_1 = Convert.ToInt32(str1);
-                int int32_2 = Convert.ToInt32(str2);
+                // non-numeric text, which is shown and leaves the dialog open for a correction.
+                int int32_1, int32_2;
+                try
+                {
+                    int32_1 = Convert.ToInt32(str1);
+                    int32_2 = Convert.ToInt32(str2);
+                }
+                catch (FormatException)
+                {
+                    MessageBox.Show("Start byte and length of " + oneSegyField.name + " must be numbers");
+                    return;
+                }
                 oneSegyField.len = int32_2;
                 oneSegyField.StartByte = int32_1;
                 oneSegyField.typ = str3;
@@ -90,7 +103,7 @@ namespace LanveRa
                 // index + 1, and RemoveAt drops it, so the count and order stay the same.
                 this.DefaultStruct.Insert(index, (object) oneSegyField);
                 this.DefaultStruct.RemoveAt(index + 1);
-                oneSegyTraceStruct.name = (string) this.dataGridView1.Rows[index].Cells[0].Value;
+                oneSegyTraceStruct.name = (string) row.Cells[0].Value;
                 oneSegyTraceStruct.len = int32_2;
                 oneSegyTraceStruct.typ = str3;
                 oneSegyTraceStruct.StartByte = int32_1;

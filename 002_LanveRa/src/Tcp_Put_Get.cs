@@ -288,8 +288,11 @@ namespace LanveRa
 			stru.discr = "TrasCount";
 			ar.Add(stru);
 
-			object datas = dat.data[0];
-			Type t = datas.GetType();
+			if(dat.data.Count > 0)
+			{
+				object datas = dat.data[0];
+				Type t = datas.GetType();
+			}
 			
 			return ar;
 		}
@@ -363,7 +366,7 @@ tcpClient.SendTimeout = 10000;
 			{
 				int curr = 0; TcpDataStru tdata;
 				tdata = (TcpDataStru)ar[curr]; // UpdatePath
-				temp.UpdatePath = Encoding.ASCII.GetString(tdata.d, 0, tdata.len);
+				temp.UpdatePath = Encoding.UTF8.GetString(tdata.d, 0, tdata.len);
 				curr++;
 				tdata = (TcpDataStru)ar[curr]; // ID
 				temp.ID = Convert.ToInt64(Encoding.ASCII.GetString(tdata.d, 0, tdata.len));
@@ -380,11 +383,11 @@ tcpClient.SendTimeout = 10000;
 				{
 					tdata = (TcpDataStru)ar[curr]; // jod name
 					JobStru job = new JobStru();
-					job.Name = Encoding.ASCII.GetString(tdata.d, 0, tdata.len);
+					job.Name = Encoding.UTF8.GetString(tdata.d, 0, tdata.len);
 					curr++;
 
 					tdata = (TcpDataStru)ar[curr]; // lib name
-					job.LibName = Encoding.ASCII.GetString(tdata.d, 0, tdata.len);
+					job.LibName = Encoding.UTF8.GetString(tdata.d, 0, tdata.len);
 					curr++;
 
 					tdata = (TcpDataStru)ar[curr]; // параметров
@@ -396,11 +399,11 @@ tcpClient.SendTimeout = 10000;
 						FormParam2 par = new FormParam2();
 						tdata = (TcpDataStru)ar[curr]; // param name
 						par.ModuleName = job.Name;
-						par.ParamName = Encoding.ASCII.GetString(tdata.d, 0, tdata.len);
+						par.ParamName = Encoding.UTF8.GetString(tdata.d, 0, tdata.len);
 						curr++;
 
 						tdata = (TcpDataStru)ar[curr]; // param value
-						par.ParamValue = Encoding.ASCII.GetString(tdata.d, 0, tdata.len);
+						par.ParamValue = Encoding.UTF8.GetString(tdata.d, 0, tdata.len);
 						job.par.Add(par);
 						curr++;
 					}

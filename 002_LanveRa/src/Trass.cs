@@ -222,9 +222,8 @@ namespace LanveRa
 
         bool ReadHard(Stream fs, int format, int len2, int dt2)
         {
-            // This seeks to the start of the stream, so it always reads the first trace and
-            // ignores the current position.
-            POS = (ulong)fs.Seek(0, SeekOrigin.Begin);
+            // POS keeps the stream offset where this trace's header begins, as in Read.
+            POS = (ulong)fs.Seek(0, SeekOrigin.Current);
             BinaryReader br = new BinaryReader(fs);
             byte[] h2 = new byte[240];
             try
