@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using LanveRa;
 using Xunit;
@@ -67,7 +68,7 @@ namespace Tests
             Assert.Equal(new string[] { "one", "two" }, File.ReadAllLines(Path.Combine(dir, c.LogName)));
             MyConfid lost = new MyConfid();
             lost.WorkDir = Path.Combine(dir, "none");
-            System.Threading.Thread lt = new System.Threading.Thread(() => lost.LogSave("three"));
+            Thread lt = new Thread(() => lost.LogSave("three"));
             lt.IsBackground = true;
             lt.Start();
             Assert.True(lt.Join(10000));   // a folder that does not exist loses the line, and LogSave returns
