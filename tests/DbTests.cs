@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Runtime.InteropServices;
+using System.Text;
 using System.Windows.Forms;
 using LanveRa;
 using Xunit;
@@ -119,7 +121,7 @@ namespace Tests
 
         void Queries()
         {
-            DataRoot();
+            string root = DataRoot();
             string[] files;
             Base b = NewSurvey("Survey2", out files);
             Assert.Equal(new object[] { 10, 11, 12, 13 }, b.GetXYBins("Xbin").ToArray());
@@ -177,6 +179,26 @@ namespace Tests
 
             b.freeSqlCommand("UPDATE Headers SET Brak=1 WHERE Xbin=13");
             Assert.Equal(2, b.GetCountZap("Headers", "Brak", "Brak=1"));
+
+            // the window around (1000, 2000) that holds 2 traces of each offset range; none above 10000
+            Assert.Equal(new object[] { 100, 100, 50 }, b.GetOffsets(1000, 2000, new int[] { 150, 10000, 20000 }, 50, 2, "").ToArray());
+            Assert.Equal(0, OpenHandles(Path.Combine(root, "SQLEXPRESS", "Survey2.sqlite")));
+        }
+
+        [DllImport("libc")]
+        static extern int readlink(string path, byte[] buf, int size);
+
+        // how many files that this process holds open are the given file
+        static int OpenHandles(string file)
+        {
+            int n = 0;
+            byte[] buf = new byte[4096];
+            foreach (string fd in Directory.GetFiles("/proc/self/fd"))
+            {
+                int len = readlink(fd, buf, buf.Length);
+                if (len > 0 && Encoding.UTF8.GetString(buf, 0, len) == file) n++;
+            }
+            return n;
         }
 
         static object[] Nums(ArrayList traces)

@@ -102,23 +102,31 @@ namespace Tests
             w.ID = 7;
             w.data = new ArrayList();
             w.jobs = new ArrayList();
+            JobStru d = Job("DoubleAll");
+            e.cgs.FillParamForTree(ref d);   // no parameters: an empty list
+            d.obj = null;
             w.jobs.Add(a);
-            w.jobs.Add(Job("DoubleAll"));
+            w.jobs.Add(d);
             AddStep.Seen.Clear();
+            MessageBoxes mb = new MessageBoxes();
+            ArrayList r = e.Exec(w);
+            mb.Dispose();
+            Assert.Empty(mb.Texts);
             // AddStep: [] -> [1]; DoubleAll -> [2]
-            Assert.Equal(new object[] { 2 }, e.Exec(w).ToArray());
+            Assert.Equal(new object[] { 2 }, r.ToArray());
             Assert.Equal(new object[] { 0 }, AddStep.Seen.ToArray());
         }
 
         [Fact]
         public void HartleyTransformEqualsDirectSum()
         {
+            Harley hr = new Harley();   // one transform, a longer input after a shorter one
             foreach (int n in new int[] { 4, 16 })
             {
                 float[] a = new float[n];
                 for (int i = 0; i < n; i++) a[i] = (float)Math.Sin(i * 0.7) * 10 + i;
                 float[] x = (float[])a.Clone();
-                new Harley().BPH_Forward(ref a);
+                hr.BPH_Forward(ref a);
                 int s = 1;
                 while (s <= n) s *= 2;
                 Assert.Equal(s, a.Length);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using LanveRa;
 using Xunit;
@@ -45,6 +46,20 @@ namespace Tests
             Assert.Equal("AddStep", gj.Name);
             Assert.Equal("Tests", gj.LibName);
             Assert.Equal("3 7", ((FormParam2)gj.par[0]).ParamValue);
+
+            // a sender that goes away after the block count: the taker gives up
+            TcpListener l = new TcpListener(IPAddress.Any, 47313);
+            l.Start();
+            bool took = true;
+            Thread r = new Thread(() => { WorkData x = new WorkData(); took = g.tcp_GetJob(Dns.GetHostName(), 47313, ref x); });
+            r.IsBackground = true;
+            r.Start();
+            TcpClient c = l.AcceptTcpClient();
+            c.GetStream().Write(BitConverter.GetBytes(3), 0, 4);
+            c.Close();
+            l.Stop();
+            Assert.True(r.Join(30000));
+            Assert.False(took);
         }
 
         [Fact]

@@ -40,11 +40,25 @@ namespace Tests
             sf.Max_Traces = 2;
             Assert.True(sf.GetBufByTraceNum(fn, 3, false));
             Assert.Equal(new int[] { 4, 5 }, sf.GetLabels("Num"));
+            Assert.False(sf.GetBufByTraceNum(fn, -1, false));
+            File.Open(fn, FileMode.Open).Close();   // the file is free again
+
+            SegyFile fon = new SegyFile();   // the background list in chunks of 4
+            fon.Max_Traces = 4;
+            long at = fon.OpenFile(fn, 0, true, 0);
+            fon.FonTrasList.Clear();
+            fon.OpenFile(fn, 0, true, at);
+            Assert.Equal(2, fon.FonTrasList.Count);
+            Assert.Equal(5, (int)((Trass)fon.FonTrasList[0]).Header["Num"]);
 
             SegyFile one = new SegyFile();
             int n = 0;
             while (one.GetOneTrace(fn)) n++;
             Assert.Equal(6, n);
+            SegyFile h = new SegyFile();   // the trace whose header was read
+            h.GetOneTraceHeader(fn, 4);
+            Assert.True(h.GetOneTrace(fn));
+            Assert.Equal(Sample(4, 3), h.traceOne.tr[3]);
         }
 
         [Theory]

@@ -62,6 +62,7 @@ namespace LanveRa
         {
             base1.Serv_Name = serv;
             Boolean thisbase = false;
+            SqlConnection myConnection = null;
             try
             {
                 base1.list_Bases.Clear();
@@ -69,7 +70,7 @@ namespace LanveRa
                 base1.ConnStr = "Integrated Security=true;" + "Asynchronous Processing=true;Data Source=" +
                 base1.Serv_Name + ";Database = master";
 
-                SqlConnection myConnection = new SqlConnection(base1.ConnStr);
+                myConnection = new SqlConnection(base1.ConnStr);
                 if (myConnection == null)
                     return false;
                 myConnection.Open();
@@ -116,6 +117,7 @@ namespace LanveRa
             }
             catch (Exception)
             {
+                if (myConnection != null) myConnection.Close();
                 return false;
             }
         }

@@ -864,6 +864,10 @@ namespace LanveRa
                 DialogResult dlg = MessageBox.Show(Exc.ToString(), ss, btn);
 
             }
+            finally
+            {
+                oConn.Close();
+            }
         }
 
         public ArrayList GetLinesNum(bool cross)
@@ -1553,6 +1557,7 @@ namespace LanveRa
                     string ss = "Error Detected in GetPVPPnums";
                     MessageBoxButtons btn = MessageBoxButtons.OK;
                     DialogResult dlg = MessageBox.Show("ma = mi for PoleName", ss, btn);
+                    oConn.Close();
                     return null;
                 }
                 while (mi < ma)
@@ -1751,6 +1756,10 @@ namespace LanveRa
                 string ss = "Error GetXYBins::" + sqlexc.ToString();
 
             }
+            finally
+            {
+                oConn.Close();
+            }
             return arr;
         }
 
@@ -1809,6 +1818,10 @@ namespace LanveRa
             {
                 string ss = "Error GetXYBins::" + sqlexc.ToString();
 
+            }
+            finally
+            {
+                oConn.Close();
             }
             return arr;
         }
@@ -1958,6 +1971,10 @@ namespace LanveRa
             {
                 string ss = "Error GetDeltaOneBin" + sqlexc.ToString();
                 return false;
+            }
+            finally
+            {
+                oConn.Close();
             }
             return true;
         }
@@ -2127,6 +2144,10 @@ namespace LanveRa
                 string ss = "Error GetBinsSizes" + Sqle.ToString();
                 return false;
             }
+            finally
+            {
+                oConn.Close();
+            }
             return true;
         }
 
@@ -2151,6 +2172,7 @@ namespace LanveRa
                     dddComm.CommandText = "Test_Proc";
                     
                     dddComm.ExecuteScalar();
+                    oConn.Close();
 
             }
             catch (SqlException Sqle)
@@ -2254,6 +2276,10 @@ namespace LanveRa
             {
                 string ss = "Error GetBinsSizes" + Sqle.ToString();
             }
+            finally
+            {
+                if (oConn != null) oConn.Close();
+            }
         }
 
         public void GetMaxMinOffset(ref int ma1, ref int mi1, string wher)
@@ -2292,6 +2318,10 @@ namespace LanveRa
                 string ss = "Error GetMaxMinOffset" + Sqle.ToString();
                 return;
             }
+            finally
+            {
+                oConn.Close();
+            }
         }
 
         public void GetMaxMinCoord(ref long ma1, ref long mi1, ref long ma2, ref long mi2, string wher)
@@ -2328,6 +2358,10 @@ namespace LanveRa
             {
                 string ss = "Error GetMaxMinOffset" + Sqle.ToString();
                 return;
+            }
+            finally
+            {
+                oConn.Close();
             }
         }
 
@@ -2403,7 +2437,7 @@ namespace LanveRa
             long d, e, f, g;
             d = e = f = g = 0;
 
-            if (ConnStr.Length == 0) return null;
+            if (ConnStr.Length == 0 || dxy <= 0) return null;
             SqlConnection oConn = new SqlConnection(ConnStr);
             if (oConn == null) return null;
             oConn.Open();
@@ -2415,9 +2449,17 @@ namespace LanveRa
                     max = offs[i];
                     int min = 0;
                     if (i > 0) min = offs[i - 1];
+                    // The traces of this offset range in the whole survey: a window that holds
+                    // them all ends the widening, even short of len.
+                    SqlCommand oAll = new SqlCommand("SELECT COUNT(*) FROM Headers WHERE " + (wher.Length > 0 ? wher + " AND " : "")
+                        + "Distance>@min AND Distance<@max", oConn);
+                    oAll.Parameters.AddWithValue("@min", min);
+                    oAll.Parameters.AddWithValue("@max", max);
+                    long all = Convert.ToInt64(oAll.ExecuteScalar());
+                    oAll.Dispose();
                     for (int j = dxy; count < len; j += dxy)
                     {
-                   
+                        int found = 0;
                         d = x - j;
                         e = x + j;
                         f = y - j;
@@ -2440,12 +2482,18 @@ namespace LanveRa
                         while (oReader.Read())
                         {
                             count++;
+                            found++;
                         }
                         oCmd.Cancel();
                         oReader.Close();
                         oReader.Dispose();
                         oCmd.Dispose();
-                        if (count >= len) break;
+                        // The half-width of the window around (x, y) is kept for each range.
+                        if (count >= len || found >= all)
+                        {
+                            arrFold2.Add(j);
+                            break;
+                        }
                     }
                 }
 
@@ -2456,6 +2504,10 @@ namespace LanveRa
             {
                 string ss = "Error GetMaxMinOffset" + Sqle.ToString();
                 return null;
+            }
+            finally
+            {
+                oConn.Close();
             }
             return arrFold2;
         }
@@ -2491,6 +2543,10 @@ namespace LanveRa
             {
                 string Comm2 = "GetNtrasInOneBin" + Sqle.ToString();
                 return 0;
+            }
+            finally
+            {
+                oConn.Close();
             }
         }
 
@@ -2619,6 +2675,10 @@ namespace LanveRa
                 string ss = "Base::GetNtrasInOneBin :" + sqlExc.ToString(); 
                 cgs.LogSave(ss);
                 return 0;
+            }
+            finally
+            {
+                oConn.Close();
             }
 
         }

@@ -50,8 +50,8 @@ namespace LanveRa
             double[] da = new double[s];
             for (int i = 0; i < (a.Length); ++i)//real_part
                 da[i] = a[i];
-            // The table is built once, from the first call's length, and is reused by later calls.
-            if (SineTable == null)
+            // The table is built on the first call and again for a longer input than it covers.
+            if (SineTable == null || SineTable.Length < Log2(a.Length << 2) + 1)
                 CreateSineTable(a.Length);
             FHT_F(da);
             // The transform comes out in bit-reversed order and goes back to the caller, padded

@@ -510,14 +510,14 @@ namespace LanveRa
         }
 
         /// <summary>
-        /// Averages amplitude spectra of traces n1 to n2-1, but divides by n2-n1+1. Only the first
-        /// half of each spectrum is kept.
+        /// Averages amplitude spectra of traces n1 to n2-1; a trace with zero mean adds nothing.
+        /// Only the first half of each spectrum is kept.
         /// </summary>
         public float[] Sredn_Spetr(int n1, int n2)
         {
 
             int Samples = (int)cm[8];
-            int nn = (n2 - n1 + 1);
+            int nn = (n2 - n1);
             float[] S = new float[Samples];
             float[] S1 = new float[Samples / 2];
             int Samples2 = (int)cm[4];
@@ -535,7 +535,7 @@ namespace LanveRa
                     tra[j] = Tr.tr[k];
                 }
 
-                spectrWin_Float(tra, ref S, cm, ref sinn, ref coss, ref nn1);
+                if (spectrWin_Float(tra, ref S, cm, ref sinn, ref coss, ref nn1) != 0) Array.Clear(S, 0, S.Length);
 
 
                 for (int k = 0; k < S.Length / 2; k++)

@@ -127,8 +127,14 @@ namespace LanveRa {
 					if(n1 == "Common") {
 						continue;
 					}
-					// Loads the assembly by name, not by the full path found above.
-					Assembly a = Assembly.Load(n1);					// Load DLL
+					// Loads the assembly by name, not by the full path found above; a library that is
+					// not a managed assembly is passed over.
+					Assembly a;
+					try {
+						a = Assembly.Load(n1);						// Load DLL
+					} catch(BadImageFormatException) {
+						continue;
+					}
 					Type[] ts = a.GetTypes();						// Get classes
 					foreach(Type t in ts) {							// interate over classes
 						if(t.Name != "_Example")						
@@ -213,13 +219,10 @@ namespace LanveRa {
 					return false;
 				}
 			}
-			// A non-null but empty par leaves obj2 null, so InitParam is invoked with no argument
-			// array.
-			if(job.par != null) {
-				if(job.par.Count > 0) {
-					object[] p = {job.par};
-					obj2 = p;
-				}
+			// A missing or empty par hands InitParam an empty list.
+			if(job.par != null && job.par.Count > 0) {
+				object[] p = {job.par};
+				obj2 = p;
 			} else {
 				object[] p = {new ArrayList()};
 				obj2 = p;
@@ -276,11 +279,9 @@ namespace LanveRa {
 
 			try {
 
-			if(job.par != null) {
-				if(job.par.Count > 0) {
-					object[] p = {job.par};
-					obj2 = p;
-				}
+			if(job.par != null && job.par.Count > 0) {
+				object[] p = {job.par};
+				obj2 = p;
 			} else {
 				object[] p = {new ArrayList()};
 				obj2 = p;

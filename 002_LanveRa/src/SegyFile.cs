@@ -221,12 +221,10 @@ namespace LanveRa
                     DT=(float)(0.001*(Int16)tras.Header["SampleInterv"]);
                     if(fon)
                     {
-                        // The background list checks the limit before adding, and the main list
-                        // checks it after. Both stop at Max_Traces entries. But when the limit
-                        // stops the background loop, the trace just read is dropped and the stream
-                        // has already moved past it.
-                        if (FonTrasList.Count >= Max_Traces) break;
+                        // Both lists check the limit after adding, so the loop stops at Max_Traces
+                        // entries with no trace read and dropped.
                         FonTrasList.Add(tras);
+                        if (FonTrasList.Count >= Max_Traces) break;
                     }
                     else
                     {
@@ -244,7 +242,7 @@ namespace LanveRa
             // Record size is the sample count times the sample size plus the 240-byte trace
             // header. For example, 1000 samples give 4240 bytes. GetBufByTraceNum uses this size to
             // seek, so it assumes every trace has the same length.
-            if ( TrasList.Count >0 )traceLengthMain=((Trass)TrasList[0]).tr.Length * Trass.SampleSize(format) + 240;
+            if ( TrasList != null && TrasList.Count >0 )traceLengthMain=((Trass)TrasList[0]).tr.Length * Trass.SampleSize(format) + 240;
             // The returned position is where the next call should resume, passed back in as Pos.
             Pos=sr.BaseStream.Seek(0,SeekOrigin.Current);
             sr.Close();
@@ -382,8 +380,8 @@ namespace LanveRa
         {
             if (arrSegyStruct.Count == 0)GetSegyStructure(); 
             BinaryReader br		= new BinaryReader(File.Open(name,FileMode.Open,FileAccess.Read,FileShare.Read)); 
-            // TrasPos == 0 means start from the first trace. Only in this case is traceOne
-            // created, so the first call must come with TrasPos at 0.
+            // TrasPos == 0 means start from the first trace. Any other TrasPos, such as one set by
+            // GetOneTraceHeader, is read from, into a traceOne made on the first call.
             if(TrasPos == 0)	//первая трасса файла
             {
                 TrasPos			= 3600;
@@ -392,6 +390,7 @@ namespace LanveRa
                 traceOne.arrSegyStruct = arrSegyStruct;
                 br.BaseStream.Seek(3600,SeekOrigin.Begin); 
             }
+            if(traceOne == null){traceOne = new Trass(); traceOne.arrSegyStruct = arrSegyStruct;}
             TrasPosBegin		= br.BaseStream.Seek(TrasPos,SeekOrigin.Begin); 
             if(traceOne.Read(br.BaseStream,format,arrSegyStruct))
             {
@@ -782,13 +781,12 @@ namespace LanveRa
         /// <param name="num">первая трасса</param>
         public bool GetBufByTraceNum(string name, long num,bool fon)
         {
-            // The file is opened for read and write without sharing. It is closed only on success,
-            // not after an early return or an exception.
+            // The file is opened for read and write without sharing, and closed on every way out.
             BinaryReader br = new BinaryReader(File.Open(name, FileMode.Open));
             ArrayList arr = new ArrayList();
             try
             {
-                if(num<0)return false;
+                if(num<0){br.Close();return false;}
                 // The start is clamped so that a full buffer of Max_Traces fits before the end of
                 // the file. This needs NtrasInFile and traceLengthMain to be set beforehand.
                 if(num>NtrasInFile-Max_Traces)
@@ -812,6 +810,7 @@ namespace LanveRa
             }
             catch(Exception Ex)
             {
+                br.Close();
                 MessageBox.Show(Ex.ToString());
                 return false;
             }

@@ -107,18 +107,18 @@ namespace LanveRa
 				// it is 2*40+2*5 = 90.
 				PoleHor=2*g.MeasureString(Fi,FontPole).ToSize().Width+2*TikLen;
 				Max_Label_Height=g.MeasureString(Fi,FontPole).ToSize().Height;
-				Max_Label_Width=g.MeasureString(Fi,FontPole).ToSize().Width;
 				
 				MaxLength=0;
 				Fi="";
-				for(int i=0;i<Ylabel.Count;i++)
+				for(int i=0;i<Xlabel.Count;i++)
 				{
-					string o=(string)Ylabel[i];
+					string o=(string)Xlabel[i];
 					o+="  ";
 					if(o.Length>MaxLength) { Fi=o; MaxLength=o.Length; }
 				}
-				// This is the bottom margin: room for two label heights plus two tick lengths.
+				// This is the bottom margin: room for two X label heights plus two tick lengths.
 				PoleVer2=2*g.MeasureString(Fi,FontPole).ToSize().Height+2*TikLen;
+				Max_Label_Width=g.MeasureString(Fi,FontPole).ToSize().Width;
 				// The top margin is at least 2*TikLen larger than the bottom one. When Title is
 				// not empty, it also gets 1.5 title heights.
 				PoleVer1=PoleVer2+2*TikLen;
@@ -127,6 +127,7 @@ namespace LanveRa
 					int TitleHeight=(int)(1.5*g.MeasureString(Fi,FontTitle).ToSize().Height);
 					PoleVer1=PoleVer2+TitleHeight+2*TikLen;
 				}
+				g.Dispose();
 
 				// For X_len 400 and PoleHor 90, the width is 400+180 = 580.
 				Xsize=X_len+2*PoleHor;

@@ -88,11 +88,11 @@ namespace LanveRa
 					int i=0;
 					while(i<count)
 					{
-						while(!netStr.DataAvailable) Thread.Sleep(10);
+						tcpClient.Client.Poll(tcpClient.ReceiveTimeout * 1000, SelectMode.SelectRead); // data, a closed connection or the timeout
 						if((read_Len = netStr.Read(readLen_Buff, 0,  readLen_Buff.Length))==0) break;
 						cur = BitConverter.ToInt32(readLen_Buff, 0);
 						if(cur<=0) break;
-						while(!netStr.DataAvailable) Thread.Sleep(10);
+						tcpClient.Client.Poll(tcpClient.ReceiveTimeout * 1000, SelectMode.SelectRead); // data, a closed connection or the timeout
 						readBuff = ReadBlock(netStr, cur);
 						int _len = readBuff.Length;
 
@@ -340,7 +340,7 @@ tcpClient.SendTimeout = 10000;
 						}
 						hostt = "";
 						byte[] dr = new byte[100];
-						while(!netStr.DataAvailable)Thread.Sleep(20);
+						tcpClient.Client.Poll(tcpClient.ReceiveTimeout * 1000, SelectMode.SelectRead);
 						int ln = netStr.Read(dr, 0, dr.Length);
 						hostt = Encoding.ASCII.GetString(dr,0,ln);
 						while(netStr.DataAvailable)Thread.Sleep(20);

@@ -299,7 +299,7 @@ namespace LanveRa
             BinaryReader br = new BinaryReader(fs);
             itemp = br.ReadInt32();
             block_a = mat.BITUP(itemp);
-            ReadHard(fs, format, len2, dt2);
+            if (!ReadHard(fs, format, len2, dt2)) return false;
             itemp = br.ReadInt32();
             block_b = mat.BITUP(itemp);
             if (block_a != block_b) return false;
@@ -509,9 +509,10 @@ namespace LanveRa
             }
             catch(Exception e)
             {
-                // On any failure, such as a missing key or a wrong boxed type, null is returned,
-                // and Write would then fail on writing a null array.
+                // On any failure, such as a missing key or a wrong boxed type, the reason is logged
+                // and null is returned, and Write would then fail on writing a null array.
                 string str = "Trass_1::SegyStructToByte: " + s1 + " " + e.ToString();
+                mat.WriteErrorLog(str);
                 return null;
             }
             return ret;

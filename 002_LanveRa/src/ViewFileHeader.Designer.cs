@@ -272,6 +272,7 @@ namespace LanveRa
             if (!ret)
             {
                 MessageBox.Show(String.Format("ViewFileHeaders::GetTraceArr : Start trace are too big"));
+                sl.Dispose();
                 return null;
             }
             for (int i = 0; i < numTrass; i++)

@@ -237,7 +237,7 @@ namespace System.Data.SqlClient
             try
             {
                 if (Connection != null && Connection.IsMaster && DatabaseCommand()) return -1;
-                return Prepare().ExecuteNonQuery();
+                using (SqliteCommand c = Prepare()) return c.ExecuteNonQuery();   // done, so the connection can close
             }
             catch (SqliteException e)
             {
@@ -264,7 +264,8 @@ namespace System.Data.SqlClient
         {
             try
             {
-                object o = Prepare().ExecuteScalar();
+                object o;
+                using (SqliteCommand c = Prepare()) o = c.ExecuteScalar();
                 if (o is long && Regex.IsMatch(CommandText, @"^\s*SELECT\s+COUNT\s*\(", RegexOptions.IgnoreCase))
                     o = Convert.ToInt32(o);
                 return o;
