@@ -243,6 +243,7 @@ namespace Tests
             string outName = Path.Combine(SegyHelper.TempDir(), "out.sgy");
             b.FieldCrossNum = "Ybin";
             b.BaseToFile(outName, "WHERE Xbin=12 ORDER BY Index0");
+            b.BaseToFile(outName, "WHERE Xbin=12 ORDER BY Index0");   // the same export again
             SegyFile sf = new SegyFile();
             sf.OpenFile(outName, 0, false, 0);
             Assert.Equal(new object[] { 3, 7 }, Nums(sf.TrasList));

@@ -40,6 +40,9 @@ namespace Tests
             sf.Max_Traces = 2;
             Assert.True(sf.GetBufByTraceNum(fn, 3, false));
             Assert.Equal(new int[] { 4, 5 }, sf.GetLabels("Num"));
+            sf.Max_Traces = 10;   // a buffer longer than the file
+            Assert.True(sf.GetBufByTraceNum(fn, 0, false));
+            Assert.Equal(new int[] { 1, 2, 3, 4, 5, 6 }, sf.GetLabels("Num"));
             Assert.False(sf.GetBufByTraceNum(fn, -1, false));
             File.Open(fn, FileMode.Open).Close();   // the file is free again
 

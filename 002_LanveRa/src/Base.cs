@@ -283,6 +283,9 @@ namespace LanveRa
                 string ssss = "Error Detected in BaseToFile";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
                 DialogResult dlg = MessageBox.Show(Exc.ToString(), ssss, btn);
+                oConn.Close();
+                arrPos.Clear();
+                strm.Dispose();
                 return;
             }
             if (arrPos.Count == 0)
@@ -291,6 +294,7 @@ namespace LanveRa
                 string ss = "No Traces, arrPos empty";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
                 DialogResult dlg = MessageBox.Show(ss, ssss, btn);
+                strm.Dispose();
                 return;
             }
             IEnumerator myEnumerator = arrPos.GetEnumerator();
@@ -320,6 +324,8 @@ namespace LanveRa
                         string ss = "Can't GetFormat for file " + pos.name;
                         MessageBoxButtons btn = MessageBoxButtons.OK;
                         DialogResult dlg = MessageBox.Show(ss, ssss, btn);
+                        arrPos.Clear();
+                        strm.Dispose();
                         return;
                     }
                     // the file header goes once, at the start of the output
@@ -340,6 +346,7 @@ namespace LanveRa
                 FORMAT = sy.format;
                 tras.Write(strm.BaseStream, sy.format);
             }
+            arrPos.Clear();
             strm.Dispose();
         }
 
@@ -1181,6 +1188,7 @@ namespace LanveRa
                         string sss = "Can't GetFormat for file " + pos.name;
                         MessageBoxButtons btn = MessageBoxButtons.OK;
                         DialogResult dlg = MessageBox.Show(sss, ss, btn);
+                        strm.Close();
                         return arr;
                     }
           
@@ -1190,6 +1198,7 @@ namespace LanveRa
                 t.Header["wd2"] = (short)pos.wd2;
                 arr.Add(t);
             }
+            strm.Close();
             arrPos.Clear();
             return arr;
         }
@@ -1316,6 +1325,7 @@ namespace LanveRa
                     pos.wd1 = Convert.ToInt32(oReader.GetValue(3));
                     pos.wd2 = Convert.ToInt32(oReader.GetValue(4));
                     Type val = oReader.GetValue(5).GetType();
+                    pos.Distance = 0;
                     if (val.Name != "DBNull")
                     {
                         pos.Distance = Convert.ToInt32(oReader.GetValue(5));
@@ -1373,6 +1383,7 @@ namespace LanveRa
                         string sss = "Can't GetFormat for file " + pos.name;
                         MessageBoxButtons btn = MessageBoxButtons.OK;
                         DialogResult dlg = MessageBox.Show(sss, ss, btn);
+                        strm.Close();
                         return null;
                     }
                     if (FileHeaderBytes == null)
@@ -1396,6 +1407,7 @@ namespace LanveRa
                 t.Header["Distance"] = pos.Distance;
                 arr.Add(t);
             }
+            strm.Close();
             trArr.Clear();
             return arr;
         }
@@ -1691,6 +1703,7 @@ namespace LanveRa
                         string sss = "Can't GetFormat for file " + pos.name;
                         MessageBoxButtons btn = MessageBoxButtons.OK;
                         DialogResult dlg = MessageBox.Show(sss, ss, btn);
+                        strm.Close();
                         return arr;
                     }
                 }
@@ -1701,6 +1714,7 @@ namespace LanveRa
                     arr.Add(tras);
                 }
             }
+            strm.Close();
             arrPos.Clear();
             return arr;
         }

@@ -159,6 +159,7 @@ namespace LanveRa
             GetHeaderBytes(filename);
             StreamReader sr=new System.IO.StreamReader(filename, System.Text.Encoding.GetEncoding(CodePage1), false);
             if(sr!=null)
+            try
             {
                 //размер файла в байтах
                 FileLen = sr.BaseStream.Length;
@@ -238,6 +239,12 @@ namespace LanveRa
                     tras.h_len=BinHeader[10];
                 }
 
+            }
+            catch
+            {
+                // A file shorter than its headers ends the reading here, and the reader is closed.
+                sr.Close();
+                throw;
             }
             // Record size is the sample count times the sample size plus the 240-byte trace
             // header. For example, 1000 samples give 4240 bytes. GetBufByTraceNum uses this size to
@@ -355,9 +362,8 @@ namespace LanveRa
         public Trass GetOneTraceHeader( string name, long num)
         {
             GetFormat(name);	//формат входного файла
-            // A num equal to NtrasInFile is still accepted, although valid indexes end at
-            // NtrasInFile - 1.
-            if(num > NtrasInFile)return null;
+            // Valid indexes end at NtrasInFile - 1.
+            if(num >= NtrasInFile)return null;
             StreamReader sr		= new System.IO.StreamReader(name, System.Text.Encoding.GetEncoding(CodePage1), false);
             if(sr==null)return null;
         
@@ -661,8 +667,8 @@ namespace LanveRa
             Hashtable ht	= t.Header;
             // Each header key is tried in turn. A key is accepted when its values change by
             // exactly 1 per trace over the whole list. For example, 5, 6, 7, 8 sum to -3, whose
-            // absolute value equals the count minus 1. The check is on the sum, so only the first
-            // and last values decide it.
+            // absolute value equals the count minus 1. Only steps of 1 are summed, so a step of
+            // any other size keeps the sum short and the key is passed over.
             foreach(DictionaryEntry dict in ht)
             {
                 string s	= (string)dict.Key ;
@@ -692,7 +698,7 @@ namespace LanveRa
                 long sum	= 0;
                 for(int i=0;i<la.Length-1;i++)
                 {
-                    sum += la[i]-la[i+1];
+                    if(Math.Abs(la[i]-la[i+1]) == 1) sum += la[i]-la[i+1];
                 }
                 if((int)Math.Abs(sum) != la.Length-1)
                 {
@@ -788,11 +794,13 @@ namespace LanveRa
             {
                 if(num<0){br.Close();return false;}
                 // The start is clamped so that a full buffer of Max_Traces fits before the end of
-                // the file. This needs NtrasInFile and traceLengthMain to be set beforehand.
+                // the file, and to the first trace when the file holds fewer. This needs
+                // NtrasInFile and traceLengthMain to be set beforehand.
                 if(num>NtrasInFile-Max_Traces)
                 {
                     num=NtrasInFile-Max_Traces;
                 }
+                if(num<0)num=0;
                 long Pos=traceLengthMain*num+FileHeaderBytes.Length;
                 if(fon)arr= FonTrasList;
                 else arr=TrasList;
@@ -802,9 +810,8 @@ namespace LanveRa
                 {
                     Trass tr=new Trass();
                     tr.arrSegyStruct = arrSegyStruct;
-                    // The result of Read is ignored, so a failed read still adds a trace to the
-                    // list.
-                    tr.Read(br.BaseStream,format,arrSegyStruct);
+                    // A failed read, at the end of the file, ends the buffer.
+                    if(!tr.Read(br.BaseStream,format,arrSegyStruct)) break;
                     arr.Add(tr);
                 }
             }

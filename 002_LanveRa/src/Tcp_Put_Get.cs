@@ -124,6 +124,10 @@ namespace LanveRa
 					cgs.LogSave(mess);
 					return false;
 				}
+				finally
+				{
+					tcpClient.Close();
+				}
 			}
 		}
 
@@ -147,13 +151,14 @@ namespace LanveRa
 			lock(this)
 			{
 				TcpListener netTcp = null;
+				TcpClient tcpClient = null;
 				try
 				{
 					IPAddress ip = GetIPfromList(Dns.GetHostEntry(Dns.GetHostName()).AddressList);
 					netTcp = new TcpListener(ip, Port);
 					netTcp.Start();
 					while(!netTcp.Pending()) Thread.Sleep(10);
-					TcpClient tcpClient = netTcp.AcceptTcpClient();
+					tcpClient = netTcp.AcceptTcpClient();
 					NetworkStream netStr = tcpClient.GetStream();
 					int readLen = 1250;
 					byte[] readBuff= new byte[readLen];
@@ -165,7 +170,7 @@ namespace LanveRa
 						netTcp.Stop();
 						return false;
 					}
-					from_Host = Encoding.ASCII.GetString(readBuff, 0, len);
+					from_Host = Encoding.UTF8.GetString(readBuff, 0, len);
 					netStr.Close();
 					tcpClient.Close();
 					netTcp.Stop();
@@ -177,6 +182,7 @@ namespace LanveRa
 				{
 					string s = "tcp_GetReady:: "+ee.ToString();
 					cgs.LogSave(s);
+					if(tcpClient != null) tcpClient.Close();
 					if(netTcp != null) netTcp.Stop();
 					return false;
 				}
@@ -211,8 +217,9 @@ namespace LanveRa
 					}
 					return false;
 				}
-				catch(SocketException)
+				catch(Exception)
 				{
+					tcpClient.Close();
 					return false;
 				}
 			}
@@ -302,13 +309,14 @@ namespace LanveRa
 			lock(this)
 			{
 				TcpListener netTcp = null;
+				TcpClient tcpClient = null;
 				try
 				{
 					IPAddress ip = GetIPfromList(Dns.GetHostEntry(Dns.GetHostName()).AddressList);
 					netTcp = new TcpListener(ip, Port);
 					netTcp.Start();
 					while(!netTcp.Pending()) Thread.Sleep(1000);
-					TcpClient tcpClient = netTcp.AcceptTcpClient();
+					tcpClient = netTcp.AcceptTcpClient();
 
 tcpClient.ReceiveTimeout = 10000;
 tcpClient.SendTimeout = 10000;
@@ -342,7 +350,7 @@ tcpClient.SendTimeout = 10000;
 						byte[] dr = new byte[100];
 						tcpClient.Client.Poll(tcpClient.ReceiveTimeout * 1000, SelectMode.SelectRead);
 						int ln = netStr.Read(dr, 0, dr.Length);
-						hostt = Encoding.ASCII.GetString(dr,0,ln);
+						hostt = Encoding.UTF8.GetString(dr,0,ln);
 						while(netStr.DataAvailable)Thread.Sleep(20);
 
 						netStr.Close();
@@ -351,8 +359,10 @@ tcpClient.SendTimeout = 10000;
 					netTcp.Stop();
 				return true;
 				}
-				catch(Exception)
+				catch(Exception ee)
 				{
+					cgs.LogSave(String.Format("Tcp_Put_Get::PutArray: {0}", ee));
+					if(tcpClient != null) tcpClient.Close();
 					if(netTcp != null) netTcp.Stop();
 					return false;
 				}
@@ -448,8 +458,9 @@ tcpClient.SendTimeout = 10000;
 					}
 					return false;
 				}
-				catch(SocketException)
+				catch(Exception)
 				{
+					tcpClient.Close();
 					return false;
 				}
 			}

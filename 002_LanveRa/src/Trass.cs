@@ -228,7 +228,7 @@ namespace LanveRa
             byte[] h2 = new byte[240];
             try
             {
-                br.Read(h2, 0, 240);
+                if (br.Read(h2, 0, 240) < 240) return false;
                 Header = ByteToSegyStruct(h2);
                 int[] data1 = new int[(Int16)Header["TraceLength"]];
                 tr = new float[(Int16)Header["TraceLength"]];
@@ -344,8 +344,9 @@ namespace LanveRa
                     v1[ii + win2] = 0;
                 }
             }
-            // The tail samples reuse the last k2 from the sliding loop.
-            for (ii = (Int16)Header["TraceLength"] - win2; ii < (Int16)Header["TraceLength"]; ii++)
+            // The tail samples, from the one after the last window centre, reuse the last k2 from
+            // the sliding loop.
+            for (ii = (Int16)Header["TraceLength"] - win + win2; ii < (Int16)Header["TraceLength"]; ii++)
             {
                 if (k2 != 0)
                 {

@@ -425,6 +425,7 @@ namespace System.Data.SqlClient
                 n++;
             }
             rd.Close();
+            SelectCommand.Dispose();
             t.AcceptChanges();
             return n;
         }
@@ -493,6 +494,7 @@ namespace System.Data.SqlClient
                 else if (((string)r.GetValue(1)).ToLower() != "timestamp") columns.Add(r.GetValue(0));
             }
             r.Close();
+            c.Dispose();
             return table;
         }
 
