@@ -107,7 +107,8 @@ namespace LanveRa {
 
 		/// <summary>
 		/// Returns the names of all classes in the listed libraries, skipping the Common library
-		/// and classes named _Example. Returns null on any failure.
+		/// and classes named _Example. A library that cannot be loaded is passed over; any other
+		/// failure returns null.
 		/// </summary>
 		public ArrayList GetModuleNames() { // возвращает список классов, которые содержатся все библиотеках
 			ArrayList arrNames = new ArrayList();
@@ -127,12 +128,13 @@ namespace LanveRa {
 					if(n1 == "Common") {
 						continue;
 					}
-					// Loads the assembly by name, not by the full path found above; a library that is
-					// not a managed assembly is passed over.
+					// Loads the assembly by name, not by the full path found above; a library that
+					// cannot be loaded so, such as one that is not a managed assembly, is passed over,
+					// as in FillJobStruc.
 					Assembly a;
 					try {
 						a = Assembly.Load(n1);						// Load DLL
-					} catch(BadImageFormatException) {
+					} catch(Exception) {
 						continue;
 					}
 					Type[] ts = a.GetTypes();						// Get classes
