@@ -300,8 +300,16 @@ namespace Tests
             nb.Init(pn);
             ArrayList list = (ArrayList)typeof(NewBase).GetField("list_Files", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(nb);
             list.AddRange(files);
+            list.Add(Path.Combine(dir, "s9.sgy"));
+            ArrayList shown = null;
             nb.Shown += delegate
             {
+                ListBox lb = (ListBox)nb.Controls["listBoxFiles"];   // the last file of the list deleted from its menu
+                lb.DataSource = list;
+                lb.SelectedIndex = 2;
+                ContextMenuStrip menu = (ContextMenuStrip)typeof(NewBase).GetField("MenuNewBase", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(nb);
+                menu.Items[0].PerformClick();
+                shown = new ArrayList(lb.Items);
                 DataGridView g = (DataGridView)nb.Controls["dataGridView1"];
                 foreach (DataGridViewRow r in g.Rows)
                     if (Array.IndexOf(used, r.Cells[0].Value) >= 0) r.Cells[4].Value = "True";
@@ -314,6 +322,7 @@ namespace Tests
             nb.ShowDialog();
             mb.Dispose();
             Assert.Equal(new object[] { "Finish" }, mb.Texts.ToArray());
+            Assert.Equal(files, (string[])shown.ToArray(typeof(string)));
             Assert.Equal(Server, nb.cgs.param.Serv_Name);
             string[] cfg = File.ReadAllLines(pn.m_WorkDir + "\\BaseFields.cfg");
             Assert.Equal(FieldNames().Length + 1, cfg.Length);

@@ -37,7 +37,7 @@ namespace LanveRa
             }
             catch (Exception e)
             {
-                System.Windows.Forms.MessageBox.Show("Sv_Client::Exec_Job: " + e.ToString());
+                cgs.LogSave("Sv_Client::Exec_Job: " + e.ToString());
                 return null;
             }
         }

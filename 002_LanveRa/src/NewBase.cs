@@ -247,6 +247,7 @@ namespace LanveRa
             int selInd = listBoxFiles.SelectedIndex;
             list_Files.RemoveAt(selInd);
             list_Files.Sort();
+            ((CurrencyManager)listBoxFiles.BindingContext[list_Files]).Refresh();
             listBoxFiles.DataSource = null;
             listBoxFiles.Refresh();
             listBoxFiles.DataSource = list_Files;
@@ -349,7 +350,7 @@ namespace LanveRa
             listBoxFiles.SelectedIndex = index;
             if ((e.Button & MouseButtons.Right) == MouseButtons.Right)
             {
-                Point loc = this.PointToScreen(new Point(e.X, e.Y));
+                Point loc = listBoxFiles.PointToScreen(new Point(e.X, e.Y));
                 MenuNewBase.Show(loc);
             }
         }

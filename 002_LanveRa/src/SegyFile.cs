@@ -562,7 +562,7 @@ namespace LanveRa
             {
                 arrPos = GetArrPos(name);
             }
-            if(num>=arrPos.Count)return null;
+            if(num>=arrPos.Count){br.Close();return null;}
             // The window is centred on num with width nsiz. For example, num 10 and nsiz 6 give
             // traces 7 to 12, with end exclusive. It is clipped at the file start and at the last
             // stored position.
@@ -600,6 +600,7 @@ namespace LanveRa
 
             if(!tr.Read(br.BaseStream,format,arrSegyStruct))
             {
+                br.Close();
                 return null;
             }
             else
@@ -626,6 +627,7 @@ namespace LanveRa
             tr.arrSegyStruct = arrSegyStruct;
             if (!tr.Read(br.BaseStream, format, arrSegyStruct))
             {
+                br.Close();
                 return null;
             }
             else

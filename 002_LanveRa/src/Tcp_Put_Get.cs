@@ -113,7 +113,7 @@ namespace LanveRa
 					{
 						wData = ByteToWorkData(ar);
 						ar.Clear();
-						return true;
+						return wData.jobs != null;
 					}
 					return false;
 				}
@@ -426,7 +426,7 @@ tcpClient.SendTimeout = 10000;
 			{
 				string ot = String.Format("Tcp_Lister::ByteToWorkData: {0}", ee);
 				cgs.LogSave(ot);
-				return temp;
+				return new WorkData();
 			}
 		}
 
