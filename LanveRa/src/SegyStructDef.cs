@@ -80,34 +80,34 @@ namespace LanveRa
                 DataGridViewRow row = this.dataGridView1.Rows[index];
                 foreach (DataGridViewRow r in this.dataGridView1.Rows)
                     if ((string) r.Cells[0].Value == oneSegyField.name) row = r;
-                string str1 = (string) row.Cells[1].Value;
-                string str2 = (string) row.Cells[2].Value;
-                string str3 = (string) row.Cells[3].Value;
+                string startText = (string) row.Cells[1].Value;
+                string lenText = (string) row.Cells[2].Value;
+                string typ = (string) row.Cells[3].Value;
                 // Convert.ToInt32 gives 0 for a null cell and throws FormatException for
                 // non-numeric text, which is shown and leaves the dialog open for a correction.
-                int int32_1, int32_2;
+                int startByte, len;
                 try
                 {
-                    int32_1 = Convert.ToInt32(str1);
-                    int32_2 = Convert.ToInt32(str2);
+                    startByte = Convert.ToInt32(startText);
+                    len = Convert.ToInt32(lenText);
                 }
                 catch (FormatException)
                 {
                     MessageBox.Show("Start byte and length of " + oneSegyField.name + " must be numbers");
                     return;
                 }
-                oneSegyField.len = int32_2;
-                oneSegyField.StartByte = int32_1;
-                oneSegyField.typ = str3;
+                oneSegyField.len = len;
+                oneSegyField.StartByte = startByte;
+                oneSegyField.typ = typ;
                 // Writes the updated entry back at the same index. Insert pushes the old entry to
                 // index + 1, and RemoveAt drops it, so the count and order stay the same.
-                this.DefaultStruct.Insert(index, (object) oneSegyField);
+                this.DefaultStruct.Insert(index, oneSegyField);
                 this.DefaultStruct.RemoveAt(index + 1);
                 oneSegyTraceStruct.name = (string) row.Cells[0].Value;
-                oneSegyTraceStruct.len = int32_2;
-                oneSegyTraceStruct.typ = str3;
-                oneSegyTraceStruct.StartByte = int32_1;
-                this.arrSegyStruct.Add((object) oneSegyTraceStruct);
+                oneSegyTraceStruct.len = len;
+                oneSegyTraceStruct.typ = typ;
+                oneSegyTraceStruct.StartByte = startByte;
+                this.arrSegyStruct.Add(oneSegyTraceStruct);
             }
             this.GetModifyList();
             this.SaveModifyList();
@@ -155,13 +155,13 @@ namespace LanveRa
                 if (this.dataGridView1.Rows[index].Selected)
                 {
                     string str = this.dataGridView1.Rows[index].Cells[0].Value.ToString();
-                    viewFileHeader.CheckFields.Add((object) str);
+                    viewFileHeader.CheckFields.Add(str);
                 }
                 ++index;
             }
             if (viewFileHeader.CheckFields.Count == 0)
             {
-                int num = (int) MessageBox.Show("Check fields to show");
+                MessageBox.Show("Check fields to show");
             }
             else
             {
@@ -189,7 +189,7 @@ namespace LanveRa
                         oneSegyField.Def_len = ((OneSegyField) this.DefaultStruct[index2]).Def_len;
                         oneSegyField.Def_StartByte = ((OneSegyField) this.DefaultStruct[index2]).Def_StartByte;
                         oneSegyField.Def_typ = ((OneSegyField) this.DefaultStruct[index2]).Def_typ;
-                        this.DefaultStruct.Insert(index2, (object) oneSegyField);
+                        this.DefaultStruct.Insert(index2, oneSegyField);
                         this.DefaultStruct.RemoveAt(index2 + 1);
                     }
                 }
@@ -204,7 +204,7 @@ namespace LanveRa
                 this.OSF.len = this.OSF.Def_len;
                 this.OSF.StartByte = this.OSF.Def_StartByte;
                 this.OSF.typ = this.OSF.Def_typ;
-                this.DefaultStruct.Insert(index, (object) this.OSF);
+                this.DefaultStruct.Insert(index, this.OSF);
                 this.DefaultStruct.RemoveAt(index + 1);
             }
         }
@@ -246,7 +246,7 @@ namespace LanveRa
             {
                 oneSegyField = (OneSegyField) this.DefaultStruct[index];
                 if (oneSegyField.len != oneSegyField.Def_len || oneSegyField.StartByte != oneSegyField.Def_StartByte || oneSegyField.typ != oneSegyField.Def_typ)
-                    this.ModifyList.Add((object) oneSegyField);
+                    this.ModifyList.Add(oneSegyField);
             }
         }
 
@@ -265,7 +265,7 @@ namespace LanveRa
             this.dataGridView1.AllowUserToAddRows = false;
             this.dataGridView1.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             this.dataGridView1.ColumnHeadersHeightSizeMode = DataGridViewColumnHeadersHeightSizeMode.AutoSize;
-            this.dataGridView1.Columns.AddRange((DataGridViewColumn) this.Sname, (DataGridViewColumn) this.SStart, (DataGridViewColumn) this.Slen, (DataGridViewColumn) this.Styp);
+            this.dataGridView1.Columns.AddRange(this.Sname, this.SStart, this.Slen, this.Styp);
             this.dataGridView1.Location = new Point(12, 12);
             this.dataGridView1.Name = "dataGridView1";
             this.dataGridView1.Size = new Size(571, 418);
@@ -288,7 +288,7 @@ namespace LanveRa
             this.but_OK.Text = "O.K.";
             this.but_OK.UseVisualStyleBackColor = false;
             this.but_OK.Click += new EventHandler(this.but_OK_Click);
-            this.but_SetDefault.BackColor = Color.FromArgb(byte.MaxValue, byte.MaxValue, 192);
+            this.but_SetDefault.BackColor = Color.FromArgb(255, 255, 192);
             this.but_SetDefault.Location = new Point(214, 436);
             this.but_SetDefault.Name = "but_SetDefault";
             this.but_SetDefault.Size = new Size(75, 23);
@@ -296,7 +296,7 @@ namespace LanveRa
             this.but_SetDefault.Text = "Set Default";
             this.but_SetDefault.UseVisualStyleBackColor = false;
             this.but_SetDefault.Click += new EventHandler(this.but_SetDefault_Click);
-            this.but_ShowFileHeader.BackColor = Color.FromArgb(192, byte.MaxValue, byte.MaxValue);
+            this.but_ShowFileHeader.BackColor = Color.FromArgb(192, 255, 255);
             this.but_ShowFileHeader.Location = new Point(345, 436);
             this.but_ShowFileHeader.Name = "but_ShowFileHeader";
             this.but_ShowFileHeader.Size = new Size(105, 23);
@@ -307,12 +307,12 @@ namespace LanveRa
             this.AutoScaleDimensions = new SizeF(6f, 13f);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(595, 471);
-            this.Controls.Add((Control) this.but_ShowFileHeader);
-            this.Controls.Add((Control) this.but_SetDefault);
-            this.Controls.Add((Control) this.but_OK);
-            this.Controls.Add((Control) this.dataGridView1);
-            this.Name = nameof (SegyStructDef);
-            this.Text = nameof (SegyStructDef);
+            this.Controls.Add(this.but_ShowFileHeader);
+            this.Controls.Add(this.but_SetDefault);
+            this.Controls.Add(this.but_OK);
+            this.Controls.Add(this.dataGridView1);
+            this.Name = "SegyStructDef";
+            this.Text = "SegyStructDef";
             ((ISupportInitialize) this.dataGridView1).EndInit();
             this.ResumeLayout(false);
         }
@@ -340,7 +340,7 @@ namespace LanveRa
                     oneSegyField.StartByte = Convert.ToInt32(strArray[1]);
                     oneSegyField.len = Convert.ToInt32(strArray[2]);
                     oneSegyField.typ = strArray[3];
-                    this.ModifyList.Add((object) oneSegyField);
+                    this.ModifyList.Add(oneSegyField);
                 }
             }
             // The list is cleared after it has been applied. It only carries the loaded lines into
@@ -374,7 +374,7 @@ namespace LanveRa
             this.OSF.StartByte = StartByte;
             this.OSF.len = len;
             this.OSF.typ = typ;
-            this.DefaultStruct.Insert(index1, (object) this.OSF);
+            this.DefaultStruct.Insert(index1, this.OSF);
             this.DefaultStruct.RemoveAt(index1 + 1);
         }
 
@@ -397,7 +397,7 @@ namespace LanveRa
                 values[3] = ((OneSegyField) this.DefaultStruct[index]).typ;
                 this.dataGridView1.Rows.Add(values);
             }
-            int num = (int) this.ShowDialog();
+            this.ShowDialog();
         }
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace LanveRa
                 oneSegyTraceStruct.len = ((OneSegyField) this.DefaultStruct[index]).len;
                 oneSegyTraceStruct.StartByte = ((OneSegyField) this.DefaultStruct[index]).StartByte;
                 oneSegyTraceStruct.typ = ((OneSegyField) this.DefaultStruct[index]).typ;
-                this.arrSegyStruct.Add((object) oneSegyTraceStruct);
+                this.arrSegyStruct.Add(oneSegyTraceStruct);
             }
         }
 
