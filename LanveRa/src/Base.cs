@@ -398,7 +398,7 @@ namespace LanveRa
         {
             string Comm;
             MyConfidStruct MCS = new MyConfidStruct();
-            if ((object)Serv_Name == null) Serv_Name = "";
+            if (Serv_Name == null) Serv_Name = "";
             if (Serv_Name.Length == 0)
             {
                 string ss = "Empty server string";
@@ -740,7 +740,7 @@ namespace LanveRa
             ArrayList al = new ArrayList();
             string sSQL = "";
             FileBase_Stru fbs = new FileBase_Stru();
-            if ((object)Serv_Name == null) Serv_Name = "";
+            if (Serv_Name == null) Serv_Name = "";
 
             if (Serv_Name.Length == 0)
             {
@@ -1426,8 +1426,8 @@ namespace LanveRa
             if (arrLinesIn.Count == 0) arrLinesIn = GetLinesNum(true);
             if (arrLinesCross.Count == 0) arrLinesCross = GetLinesNum(false);
             pos = (FilePos_Stru)arrPos[Num];
-            int ssss = -1;
-            X2 = ssss; X1 = ssss; Y2 = ssss; Y1 = ssss;
+            int notFound = -1;
+            X2 = notFound; X1 = notFound; Y2 = notFound; Y1 = notFound;
             for (int i = 0; i < arrLinesIn.Count; i++)
             {
                 if (pos.wd1 == (int)arrLinesIn[i])
@@ -1731,7 +1731,7 @@ namespace LanveRa
             {
                 String sSQL;
                 sSQL = String.Format("SELECT DISTINCT file_id FROM Files");
-                if ((object)param2.m_Limit != null)
+                if (param2.m_Limit != null)
                 {
                     if (param2.m_Limit.Length > 0)
                     {
@@ -1789,7 +1789,7 @@ namespace LanveRa
             {
                 String sSQL;
                 sSQL = String.Format("SELECT DISTINCT {0} FROM Headers", Name);
-                if ((object)param2.m_Limit != null)
+                if (param2.m_Limit != null)
                 {
                     if (param2.m_Limit.Length > 0)
                     {
@@ -2027,54 +2027,54 @@ namespace LanveRa
             try
             {
 
-                string sss = "SELECT Index0 FROM Headers WHERE (0.000000001*(SouseX+ReceivX)*(SouseX+ReceivX) + 0.000000001*(SouseY+ReceivY)*(SouseY+ReceivY))=(SELECT MIN( 0.000000001*(SouseX+ReceivX)*(SouseX+ReceivX) + 0.000000001*(SouseY+ReceivY)*(SouseY+ReceivY)) FROM Headers)";
+                string sSQL = "SELECT Index0 FROM Headers WHERE (0.000000001*(SouseX+ReceivX)*(SouseX+ReceivX) + 0.000000001*(SouseY+ReceivY)*(SouseY+ReceivY))=(SELECT MIN( 0.000000001*(SouseX+ReceivX)*(SouseX+ReceivX) + 0.000000001*(SouseY+ReceivY)*(SouseY+ReceivY)) FROM Headers)";
 
-                SqlCommand dddComm = new SqlCommand(sss, oConn);
-                IAsyncResult result = dddComm.BeginExecuteReader();
+                SqlCommand oCmd = new SqlCommand(sSQL, oConn);
+                IAsyncResult result = oCmd.BeginExecuteReader();
                 result.AsyncWaitHandle.WaitOne();
-                SqlDataReader AAA = dddComm.EndExecuteReader(result);
-                if (AAA.Read())
+                SqlDataReader oReader = oCmd.EndExecuteReader(result);
+                if (oReader.Read())
                 {
-                    MinKey = Convert.ToInt64(AAA.GetValue(0).ToString());
+                    MinKey = Convert.ToInt64(oReader.GetValue(0).ToString());
                 }
-                dddComm.Cancel();
-                AAA.Close();
-                AAA.Dispose();
-                dddComm.Dispose();
+                oCmd.Cancel();
+                oReader.Close();
+                oReader.Dispose();
+                oCmd.Dispose();
 
                 string sKey = MinKey.ToString();
 
 
-                sss = string.Format("SELECT SouseX,SouseY,ReceivX,ReceivY FROM Headers WHERE Index0=" + sKey);
-                dddComm = new SqlCommand(sss, oConn);
-                IAsyncResult r = dddComm.BeginExecuteReader();
+                sSQL = string.Format("SELECT SouseX,SouseY,ReceivX,ReceivY FROM Headers WHERE Index0=" + sKey);
+                oCmd = new SqlCommand(sSQL, oConn);
+                IAsyncResult r = oCmd.BeginExecuteReader();
                 r.AsyncWaitHandle.WaitOne();
-                AAA = dddComm.EndExecuteReader(r);
-                if (AAA.Read())
+                oReader = oCmd.EndExecuteReader(r);
+                if (oReader.Read())
                 {
-                    int x11 = Convert.ToInt32((AAA.GetValue(0)).ToString());
-                    int x22 = Convert.ToInt32((AAA.GetValue(1)).ToString());
-                    int y11 = Convert.ToInt32((AAA.GetValue(2)).ToString());
-                    int y22 = Convert.ToInt32((AAA.GetValue(3)).ToString());
+                    int x11 = Convert.ToInt32((oReader.GetValue(0)).ToString());
+                    int x22 = Convert.ToInt32((oReader.GetValue(1)).ToString());
+                    int y11 = Convert.ToInt32((oReader.GetValue(2)).ToString());
+                    int y22 = Convert.ToInt32((oReader.GetValue(3)).ToString());
                     MinX = (int)(0.5f * (x11 + y11));
                     MinY = (int)(0.5f * (x22 + y22));
                 }
-                dddComm.Cancel();
-                AAA.Close();
-                AAA.Dispose();
-                dddComm.Dispose();
+                oCmd.Cancel();
+                oReader.Close();
+                oReader.Dispose();
+                oCmd.Dispose();
 
-                sss = string.Format("SELECT SouseX,SouseY,ReceivX,ReceivY FROM Headers");
-                dddComm = new SqlCommand(sss, oConn);
-                IAsyncResult r3 = dddComm.BeginExecuteReader();
+                sSQL = string.Format("SELECT SouseX,SouseY,ReceivX,ReceivY FROM Headers");
+                oCmd = new SqlCommand(sSQL, oConn);
+                IAsyncResult r3 = oCmd.BeginExecuteReader();
                 r3.AsyncWaitHandle.WaitOne();
-                AAA = dddComm.EndExecuteReader(r3);
-                while (AAA.Read() && count < MaxN)
+                oReader = oCmd.EndExecuteReader(r3);
+                while (oReader.Read() && count < MaxN)
                 {
-                    x1 = Convert.ToInt32((AAA.GetValue(0)).ToString());
-                    y1 = Convert.ToInt32((AAA.GetValue(1)).ToString());
-                    x2 = Convert.ToInt32((AAA.GetValue(2)).ToString());
-                    y2 = Convert.ToInt32((AAA.GetValue(3)).ToString());
+                    x1 = Convert.ToInt32((oReader.GetValue(0)).ToString());
+                    y1 = Convert.ToInt32((oReader.GetValue(1)).ToString());
+                    x2 = Convert.ToInt32((oReader.GetValue(2)).ToString());
+                    y2 = Convert.ToInt32((oReader.GetValue(3)).ToString());
 
                     xc = 0.5 * (x1 + x2);
                     yc = 0.5 * (y1 + y2);
@@ -2096,14 +2096,14 @@ namespace LanveRa
                         count++;
                     }
                 }
-                dddComm.Cancel();
-                AAA.Close();
-                AAA.Dispose();
-                dddComm.Dispose();
-                int ppp = al1.Count;
-                ar1 = new float[ppp];
-                ar2 = new float[ppp];
-                k = new float[ppp];
+                oCmd.Cancel();
+                oReader.Close();
+                oReader.Dispose();
+                oCmd.Dispose();
+                int nSteps = al1.Count;
+                ar1 = new float[nSteps];
+                ar2 = new float[nSteps];
+                k = new float[nSteps];
                 al1.CopyTo(ar1);
                 al2.CopyTo(ar2);
                 al1.Clear();
@@ -2136,9 +2136,9 @@ namespace LanveRa
                 ar2 = null;
                 if (al1.Count > 0)
                 {
-                    ppp = al1.Count;
-                    ar1 = new float[ppp];
-                    ar2 = new float[ppp];
+                    nSteps = al1.Count;
+                    ar1 = new float[nSteps];
+                    ar2 = new float[nSteps];
                     al1.CopyTo(ar1);
                     al2.CopyTo(ar2);
                     med1 = mm.median(ar1);
@@ -2176,16 +2176,16 @@ namespace LanveRa
                 if (oConn == null) return;
                 oConn.Open();
                 string sAlf = bins.bin_alf.ToString().Replace(',', '.');
-                string sss = String.Format("CountBins({0},{1},{2},{3},{4},{5},{6}",bins.bin_MinX,bins.bin_MinY,
+                string sSQL = String.Format("CountBins({0},{1},{2},{3},{4},{5},{6}",bins.bin_MinX,bins.bin_MinY,
                     sAlf, (int)bins.bin_DX, (int)bins.bin_DY, bins.bin_X1, bins.bin_Y1);
 
                     
-                SqlCommand dddComm = new SqlCommand(sss, oConn);
+                SqlCommand oCmd = new SqlCommand(sSQL, oConn);
                     
-                    dddComm.CommandType = System.Data.CommandType.StoredProcedure;
-                    dddComm.CommandText = "Test_Proc";
+                    oCmd.CommandType = System.Data.CommandType.StoredProcedure;
+                    oCmd.CommandText = "Test_Proc";
                     
-                    dddComm.ExecuteScalar();
+                    oCmd.ExecuteScalar();
                     oConn.Close();
 
             }
@@ -2480,16 +2480,16 @@ namespace LanveRa
                         g = y + j;
                         string comm2 = String.Format("ReceivX>{0} AND ReceivX<{1} AND ReceivY>{2} AND ReceivY<{3} AND Distance>{4} AND Distance<{5}",
                         d,e,f,g,min,max);
-                        string sssssss = string.Format("SELECT ReceivX, ReceivY,Distance FROM Headers");
+                        string sSQL = string.Format("SELECT ReceivX, ReceivY,Distance FROM Headers");
                         if (wher.Length > 0)
                         {
-                            sssssss += " WHERE "+wher+" AND "+ comm2;
+                            sSQL += " WHERE "+wher+" AND "+ comm2;
                         }
                         else
                         {
-                            sssssss += " WHERE " + comm2;
+                            sSQL += " WHERE " + comm2;
                         }
-                        SqlCommand oCmd = new SqlCommand(sssssss, oConn);
+                        SqlCommand oCmd = new SqlCommand(sSQL, oConn);
                         IAsyncResult oResult = oCmd.BeginExecuteReader();
                         oResult.AsyncWaitHandle.WaitOne();
                         SqlDataReader oReader = oCmd.EndExecuteReader(oResult);
@@ -2622,13 +2622,13 @@ namespace LanveRa
                 myCol = myds.Tables[0].Columns["trace_offset"];
                 myRow[myCol] = PosBegin;
 
-                myCol = myds.Tables[0].Columns["PPline"]; ;
+                myCol = myds.Tables[0].Columns["PPline"];
                 myRow[myCol] = tra.Header["PPline"];
-                myCol = myds.Tables[0].Columns["PPnum"]; ;
+                myCol = myds.Tables[0].Columns["PPnum"];
                 myRow[myCol] = tra.Header["PPnum"];
-                myCol = myds.Tables[0].Columns["PVline"]; ;
+                myCol = myds.Tables[0].Columns["PVline"];
                 myRow[myCol] = tra.Header["PVline"];
-                myCol = myds.Tables[0].Columns["PVnum"]; ;
+                myCol = myds.Tables[0].Columns["PVnum"];
                 myRow[myCol] = tra.Header["PVnum"];
                 myds.Tables[0].Rows.Add(myRow);
                 admin.Update(myds, "Headers");
