@@ -42,7 +42,6 @@ namespace LanveRa
                                         }
 
 
-                                        string type = contr.GetType().Name;
                                         
                                         {
                                                 // The key is the control Name alone, and on load the
@@ -238,7 +237,6 @@ namespace LanveRa
                                 
                                 if (fpar.ParamName == contr.Name) //если имя контрола совпадает с именем параметра
                                 {
-                                        string type = contr.GetType().Name;
 
                                         if (contr.GetType().Name == "TextBox")
                                         {
@@ -389,7 +387,6 @@ namespace LanveRa
                                                         Control contr = controls[j];
                                                         if (fpar.ParamName == contr.Name)//если нашли такое имя в форме
                                                         {
-                                                                string type = contr.GetType().Name;
 
                                                                 if (contr.GetType().Name == "TextBox")
                                                                 {

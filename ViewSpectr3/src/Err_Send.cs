@@ -149,8 +149,7 @@ namespace ViewSpectr3
         // Инициализация
         public void Init2(string s)
         {
-            string reportText = GetCompInfo();
-            txt_Box.Text = s + reportText;
+            txt_Box.Text = s + GetCompInfo();
         }
         
         // OK
@@ -173,27 +172,20 @@ namespace ViewSpectr3
             string name = Environment.MachineName;
             System.Globalization.CultureInfo ci = System.Globalization.CultureInfo.CurrentCulture;
             string lang = ci.EnglishName;
-            string tot = "";
             
             // Two newlines separate the report from the message, then one value per line, e.g.
             // "\n\nPC01\nMicrosoft Windows NT 6.1...\nEnglish (United States)".
-            tot = string.Format("\n\n{0}\n{1}\n{2}", name, vers, lang);
-            return tot;
+            return string.Format("\n\n{0}\n{1}\n{2}", name, vers, lang);
         }
         
         
         // Отправка сообщения
         public void Email1(string serv1, string from1, string to1, string body1, string subj1, string user1, string pass1)
         {
-            string f = from1;
-            string t = to1;
-            string b = body1;
-            string s = subj1;
-            string server7 = serv1;
             try
             {
                 // устанавливаем объект, через который мы будем отправлять мыло
-                using (SmtpClient objSmtp = new SmtpClient(server7))
+                using (SmtpClient objSmtp = new SmtpClient(serv1))
                 {
                     objSmtp.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
                     // Credentials are attached only for a non-empty password. Both branches here set
@@ -202,7 +194,7 @@ namespace ViewSpectr3
                     {
                         objSmtp.Credentials = new System.Net.NetworkCredential(user1, pass1);
                     }
-                    objSmtp.Send(f, t, s, b);
+                    objSmtp.Send(from1, to1, subj1, body1);
                 }
             }
             catch (Exception ex)

@@ -7,8 +7,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 
-using Type = System.Type;
-
 namespace ViewSpectr3 {
 	public partial class Settings2 : Form {
 		private System.ComponentModel.IContainer components = null;
@@ -109,7 +107,6 @@ namespace ViewSpectr3 {
 		private void ParamToForm()	{
 			try {							// Применямем параметры из файла к контролам на форме
 				foreach(DictionaryEntry de in hs) { 
-					string str1=de.Key+" "+de.Value;
 					// Each entry is looked up by control name through the whole control tree, so
 					// one hs pair sets every control that has that Name.
 					SetOneControl(de.Key.ToString(),de.Value.ToString(),this.Controls);
@@ -134,7 +131,6 @@ namespace ViewSpectr3 {
 					if(con1.Controls.Count>0) {
 						FormToParam(con1.Controls);
 					}
-					string tn=con1.GetType().Name;
 
 					if(con1.GetType().Name=="Button")     continue;
 					if(con1.GetType().Name=="Label")      continue;
@@ -329,7 +325,6 @@ namespace ViewSpectr3 {
 				}
 
 				if(ParamName==con1.Name) {
-					string tn=con1.GetType().Name;
 					if(con1.GetType().Name=="TextBox") {
 						con1.Text=ParamValue;
 					}
