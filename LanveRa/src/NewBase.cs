@@ -150,18 +150,18 @@ namespace LanveRa
             int i = 0;
             foreach (FieldInfo f in typeof(SegyStruct).GetFields())
             {
-                string lolo = "";
+                string fieldLine = "";
                 int j = i + 1;
                 if (f.FieldType.Name == "Int32")
                 {
-                    lolo = f.Name + " int " + j.ToString() + " 4 False";
+                    fieldLine = f.Name + " int " + j.ToString() + " 4 False";
                 }
                 else
                 {
-                    lolo = f.Name + " short " + j.ToString() + " 2 False";
+                    fieldLine = f.Name + " short " + j.ToString() + " 2 False";
                 }
-                fields[i] = lolo;
-                arrFields.Add(lolo);
+                fields[i] = fieldLine;
+                arrFields.Add(fieldLine);
                 i++;
             }//for
         }//SetDefault()
@@ -171,9 +171,9 @@ namespace LanveRa
             // As in saveConf, an empty m_WorkDir means the executable folder.
             string fileName = par_net.m_WorkDir + @"\BaseFields.cfg";
             if (String.IsNullOrEmpty(par_net.m_WorkDir)) fileName = Path.GetDirectoryName(Application.ExecutablePath) + @"\BaseFields.cfg";
-            bool hh = File.Exists(fileName);
+            bool exists = File.Exists(fileName);
 
-            if (hh == false) return false;
+            if (exists == false) return false;
 
             StreamReader sr = new StreamReader(fileName);
             arrFields.Clear();
@@ -273,7 +273,7 @@ namespace LanveRa
             // Every file is opened once up front to sum sizes; a file that cannot be opened fails
             // the whole job before the database is created.
             long lFullLen = GetFullLen(list_Files);
-            long lStus = 0;
+            long lDoneLen = 0;
             ParamView param = cgs.param;
             Base bs = new Base();
             bs.cgs = cgs;
@@ -285,29 +285,29 @@ namespace LanveRa
             bs.NewBase(param.Base_Name);   // the name OK took from m_NewBaseName
            
 
-            string suss = "Wait First file";
-            worker.ReportProgress(0, suss);
+            string firstStatus = "Wait First file";
+            worker.ReportProgress(0, firstStatus);
 
             for (int i = 0; i < list_Files.Count; i++)
             {
-                string longstr = (string)list_Files[i];
-                bs.AddOneFile(longstr);
-                string onefile = Path.GetFileName(longstr);
-                lStus += GetOneFileLen(longstr);
+                string fullName = (string)list_Files[i];
+                bs.AddOneFile(fullName);
+                string onefile = Path.GetFileName(fullName);
+                lDoneLen += GetOneFileLen(fullName);
                 // Progress is the share of bytes loaded so far, not of files. With files of 300
                 // and 700 bytes the reports are 30 then 100. The multiply uses long, so large
                 // totals do not overflow before the divide.
-                int iStus = (int)(100 * lStus / lFullLen);
-                string loloss = onefile + " Success";
-                worker.ReportProgress(iStus, loloss);
+                int iPercent = (int)(100 * lDoneLen / lFullLen);
+                string fileStatus = onefile + " Success";
+                worker.ReportProgress(iPercent, fileStatus);
             }
             // формируем новые параметры
             cgs.param = param;
             // сообщение об удачном завершении
-            string lalala = "Finish";
+            string caption = "Finish";
             MessageBoxButtons buttons = MessageBoxButtons.OK;
                                                        
-            MessageBox.Show("New base created Success", lalala, buttons);
+            MessageBox.Show("New base created Success", caption, buttons);
         }
         private void backgroundWorker1_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
