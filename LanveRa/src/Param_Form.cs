@@ -14,15 +14,11 @@ namespace LanveRa
         /// </summary>
         public class Param_Form
         {
-                #region 1)
                 //Конечный список с параметрами
                 ArrayList arrParam = new ArrayList();
                 Control.ControlCollection controls = null;
                 //Входной список
 
-                #endregion
-
-                #region 2)
                 public void FormToParam(Control.ControlCollection maincontr)
                 {
                         FormParam2 fpar;
@@ -213,9 +209,6 @@ namespace LanveRa
                         }
 
                 }
-                #endregion
-
-                #region 3)
 
                 /// <summary>
                 /// Applies one saved entry to every control in the tree whose Name matches. Nested
@@ -360,9 +353,7 @@ namespace LanveRa
                         }
 
                 }
-                #endregion
 
-                #region 4)
                 //заполняем параметры
                 public void GetParam()
                 {
@@ -471,7 +462,6 @@ namespace LanveRa
 
 
                 }
-                #endregion
 
                 /// <summary>
                 /// Rebuilds the entries from the current control state and overwrites the config
@@ -486,14 +476,14 @@ namespace LanveRa
                         string FileName = System.IO.Path.GetFileNameWithoutExtension(System.Windows.Forms.Application.ExecutablePath) + "_cfg.txt";
                         string FullName = DirName + FileName;
 
-                        //1) Удаляем предыдущую уже записанную конфигурацию
+                        // Удаляем предыдущую уже записанную конфигурацию
                         this.arrParam.Clear();
                         
                         // controls is null until LoadParam has run. In that case FormToParam fails
                         // on its first access and nothing is collected.
                         this.FormToParam(controls);
 
-                        //2) Записываем новый массив параметров
+                        // Записываем новый массив параметров
                         FormParam2 fpar = new FormParam2();
 
                         if (this.arrParam != null)
