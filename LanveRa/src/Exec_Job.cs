@@ -13,10 +13,8 @@ namespace LanveRa
         public int GetProcNumber()
         {
             int ProcCount = 0;
-            string szProcCount = "";
-            ProcCount = cgs.GetProcessorNumber();
             //-----------------------------------------
-            szProcCount = Environment.GetEnvironmentVariable("Sv_Max_Processors", EnvironmentVariableTarget.User);
+            string szProcCount = Environment.GetEnvironmentVariable("Sv_Max_Processors", EnvironmentVariableTarget.User);
             if (szProcCount == null)
                 ProcCount = cgs.GetProcessorNumber();
             else if (szProcCount.Length > 0)
@@ -32,8 +30,7 @@ namespace LanveRa
             try
             {
                 cgs.WorkDir = Environment.GetEnvironmentVariable("Sv_WorkDir", EnvironmentVariableTarget.User);
-                ArrayList bytes = RunJob(wData);
-                return bytes;
+                return RunJob(wData);
             }
             catch (Exception e)
             {

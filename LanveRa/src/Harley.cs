@@ -48,7 +48,7 @@ namespace LanveRa
             int s = (int)Math.Pow(2, N);
             // Slots past a.Length stay zero as padding.
             double[] da = new double[s];
-            for (int i = 0; i < (a.Length); ++i)//real_part
+            for (int i = 0; i < a.Length; ++i)//real_part
                 da[i] = a[i];
             // The table is built on the first call and again for a longer input than it covers.
             if (SineTable == null || SineTable.Length < Log2(a.Length << 2) + 1)
@@ -93,16 +93,16 @@ namespace LanveRa
         {
             double dTL, dTR, dT;
             int iTL, iTR;
-            iTL = (N1);
-            iTR = (N2);
+            iTL = N1;
+            iTR = N2;
             dTL = Left[iTL];
             dTR = Left[iTR];
-            Left[iTL] = dTL + (dT = Right[((N1))]);
+            Left[iTL] = dTL + (dT = Right[N1]);
             dTL -= dT;
-            Left[iTR] = dTR + (dT = Right[((N2))]);
+            Left[iTR] = dTR + (dT = Right[N2]);
             dTR -= dT;
-            Right[((N1))] = dTL * C + dTR * S;
-            Right[((N2))] = dTL * S - dTR * C;
+            Right[N1] = dTL * C + dTR * S;
+            Right[N2] = dTL * S - dTR * C;
         }
         //========================================================
         void FHT_F(double[] Data)
@@ -171,8 +171,8 @@ namespace LanveRa
         {
             double dTL, dTR;
             int iTL, iTR;
-            iTL = (N1);
-            iTR = (N2);
+            iTL = N1;
+            iTR = N2;
 
             dTL = Right[iTL];
             dTR = Right[iTR];
@@ -296,7 +296,7 @@ namespace LanveRa
                 n >>= 1;
                 r ^= n;
             }
-            while (!((r & n) != 0));
+            while ((r & n) == 0);
             return r;
         }
         //========================================================

@@ -59,8 +59,8 @@ namespace LanveRa
             DT = SpecDT;
 
             // Integer division truncates: Time1 = 250 with SpecDT = 4 gives cm[0] = 62.
-            cm[0] = (int)(SpecTime1 / DT);
-            cm[1] = (int)(SpecTime2 / DT);
+            cm[0] = SpecTime1 / DT;
+            cm[1] = SpecTime2 / DT;
 
             if (FullTime == true)
             {
@@ -74,7 +74,7 @@ namespace LanveRa
                 cm[1]=TraceLen;
 
 
-            cm[2] = tArr.Count; ;
+            cm[2] = tArr.Count;
             // cm[4] is the window length in samples, used as Samples by the correlation routines.
             cm[4] = cm[1] - cm[0];
 
@@ -646,7 +646,7 @@ namespace LanveRa
 
             for (j = 0; j < (int)cm[8]; j++)
             {
-                double z = (double)Temp[j] * (double)Temp[j] + (double)out2[j] * (double)out2[j];
+                double z = Temp[j] * Temp[j] + out2[j] * out2[j];
                 out3[j] = (float)Math.Sqrt(z);
             }
 
@@ -691,7 +691,7 @@ namespace LanveRa
 
             for (j = 0; j < (int)cm[8]; j++)
             {
-                double z = (double)Temp[j] * (double)Temp[j] + (double)out2[j] * (double)out2[j];
+                double z = Temp[j] * Temp[j] + out2[j] * out2[j];
                 out3[j] = (float)Math.Sqrt(z);
             }
 

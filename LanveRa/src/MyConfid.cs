@@ -68,8 +68,7 @@ namespace LanveRa {
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
-			string Path = System.IO.Path.GetDirectoryName(Application.ExecutablePath)+"\\"+Application.ProductName+".cfg"; 
-			ConfigPathName = Path;
+			ConfigPathName = System.IO.Path.GetDirectoryName(Application.ExecutablePath)+"\\"+Application.ProductName+".cfg"; 
 			
 
 		}
@@ -232,7 +231,7 @@ namespace LanveRa {
 
 			string [] p2 = new string[]{WorkDir,ProjectName,"job", "1", job.ID.ToString()};
 
-			MethodInfo mi = null, mi1=null, mi2 = null;
+			MethodInfo mi = null, mi1=null;
 
 			Assembly a = null;
 			string n1="";
@@ -251,13 +250,12 @@ namespace LanveRa {
 						job.LibName = n1;
 						mi = t.GetMethod("Initt");
 						mi1 = t.GetMethod("InitParam");
-						mi2 = t.GetMethod("Execut");
 						// Only Initt is checked for null, so a matching class must also have
 						// InitParam.
 						if(mi != null) {
 							object ob3 = Activator.CreateInstance(t);
-							object ob1 = mi.Invoke(ob3, p2);	// init
-							object ob2 = mi1.Invoke(ob3, obj2);	// Set parameters
+							mi.Invoke(ob3, p2);	// init
+							mi1.Invoke(ob3, obj2);	// Set parameters
 						
 							job.obj = ob3;						// Создаем объекты тестируемого класса
 							job.t = t;
@@ -306,8 +304,8 @@ namespace LanveRa {
 					mi2 = t.GetMethod("Execut");
 					if(mi != null) {
 						object ob3 = Activator.CreateInstance(t);
-						object ob1 = mi.Invoke(ob3, p2);	// init
-						object ob2 = mi1.Invoke(ob3, obj2);	// Set parameters
+						mi.Invoke(ob3, p2);	// init
+						mi1.Invoke(ob3, obj2);	// Set parameters
 						object ob5 = mi2.Invoke(ob3,obj);	// execute
 						arrRet = (ArrayList)ob5;
 					}
@@ -334,25 +332,8 @@ namespace LanveRa {
 		/// </summary>
 		public ArrayList ExecMetod(JobStru job, ArrayList ar1) { // мож-но использовать прямо объект
 			ArrayList arrRet=null;
-			object[] obj2=null;
-
-			string dllname=job.LibName;
-			string nn=job.Name;
 
 			try {
-
-				if(job.par != null) {
-					if(job.par.Count > 0) {
-						object[] p = {job.par};
-						obj2 = p;
-					}
-				} else {
-					object[] p = {new ArrayList()};
-					obj2 = p;
-				}
-
-
-				string [] p2 = new string[]{WorkDir,ProjectName,"job", "1"};
 
 				object[] obj = {ar1};
 
@@ -586,9 +567,6 @@ namespace LanveRa {
 
 				if(t.name == "m_NoNetwork") param_net.m_NoNetwork = Convert.ToBoolean(t.val);				
 			}	// end of loop over main parameters
-
-			TypeConverter converter = System.ComponentModel.TypeDescriptor.GetConverter(typeof(Font));
-
 		}
 
 		/// <summary>

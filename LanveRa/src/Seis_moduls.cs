@@ -26,8 +26,7 @@ namespace LanveRa
             try
             {
 
-                int Offsi = (int)(0.5 + 1000 * Math.Sqrt(tt * tt + ds * ds / vel / vel));
-                return Offsi;
+                return (int)(0.5 + 1000 * Math.Sqrt(tt * tt + ds * ds / vel / vel));
             }
             catch (Exception)
             {
@@ -40,8 +39,7 @@ namespace LanveRa
         {
             try
             {
-                float Offsi = (float)(0.5 + 1000 * Math.Sqrt(tt * tt + ds * ds / vel / vel));
-                return Offsi;
+                return (float)(0.5 + 1000 * Math.Sqrt(tt * tt + ds * ds / vel / vel));
             }
             catch (Exception)
             {
@@ -184,7 +182,7 @@ namespace LanveRa
         {
             int k = 0;
             float dt = (float)(1E-6 * ((System.Int16)tra.Header["SampleInterv"]));
-            float Delta_K = (float)(0.5f * dt * 1000.0f);
+            float Delta_K = 0.5f * dt * 1000.0f;
             int s = (System.Int16)tra.Header["ScaleCoord"];
 
             float Off = (float)((int)tra.Header["Distance"] * Math.Pow(10, s));

@@ -43,7 +43,7 @@ namespace LanveRa
                 return false;
             }
             sy.Max_Traces = 100;
-            long ret1 = sy.OpenFile(name, 0, false, 0);
+            sy.OpenFile(name, 0, false, 0);
             ret = sy.GetFormat(name);
             if (!ret)
             {
@@ -66,7 +66,6 @@ namespace LanveRa
                 return false;
             }
 
-            int n1 = ((Trass)sy.TrasList[0]).Header.Count;
             int nTraces = sy.TrasList.Count;
             ArrayList strange = new ArrayList();
             ArrayList constValue = new ArrayList();
@@ -265,13 +264,12 @@ namespace LanveRa
                 ret = sl.GetOneTrace(filename);
                 if (!ret)
                 {
-                    ret = false;
                     break;
                 }
             }
             if (!ret)
             {
-                MessageBox.Show(String.Format("ViewFileHeaders::GetTraceArr : Start trace are too big"));
+                MessageBox.Show("ViewFileHeaders::GetTraceArr : Start trace are too big");
                 sl.Dispose();
                 return null;
             }
