@@ -25,10 +25,6 @@ namespace LanveRa
 [Serializable]
 public struct JobStru
 {
-    /// <summary>
-    /// JobStru is binary serializable, so every object stored in par and obj must be serializable
-    /// too. Otherwise serialization throws.
-    /// </summary>
     public string Name;
     public string LibName;
     public ArrayList par;
@@ -60,10 +56,6 @@ namespace LanveRa
 [Serializable]
 public struct ParamView
 {
-    /// <summary>
-    /// ParamView is binary serializable. Data written before fields are added or renamed may then
-    /// fail to deserialize.
-    /// </summary>
     public int m_wd1, m_wd2, m_AgcWin, m_AgcLevel, m_NTraces;
     public bool UseLevelFile;
     public string m_Title, m_mapTitle, m_WorkDir, m_Area, m_Client, LevelFile;
@@ -88,9 +80,6 @@ public struct ParamView
 	public int m_CrossCross;
 	public bool m_ByLines;
 	public bool NormFon;
-	/// <summary>
-	/// Color is a struct, so a copy of ParamView carries its own background colour value.
-	/// </summary>
 	public System.Drawing.Color SliceFonColor;
 	public string n_Disk;
 	public string n_Path;
@@ -140,9 +129,6 @@ public struct WorkData
     public string UpdatePath;
     public ArrayList data;
     public ArrayList jobs;
-    /// <summary>
-    /// RetData and ID are plain fields here. Their meaning is set by the code that fills them.
-    /// </summary>
     public bool RetData;
     public long ID;
     public string S_Limit;
@@ -151,14 +137,7 @@ public struct WorkData
 //###################################################################
 public struct TcpDataStru
 {
-    /// <summary>
-    /// TcpDataStru is not marked Serializable. It carries a description, a length and a raw byte
-    /// array.
-    /// </summary>
     public string discr;
-    /// <summary>
-    /// len is stored separately from d. Nothing here makes len equal to d.Length.
-    /// </summary>
     public int len;
     public byte[] d;
 }
@@ -219,9 +198,6 @@ public struct BinLineStruc
 //###################################################################
 public struct CoordStru
 {
-    /// <summary>
-    /// Coordinates are 64-bit whole numbers, so fractional positions cannot be kept here.
-    /// </summary>
     public long X,Y;
 }
 //###################################################################
@@ -276,10 +252,6 @@ public struct OneSegyField
 [Serializable]
 public struct SegyStruct
 {
-    /// <summary>
-    /// SegyStruct mixes short (16-bit, -32768..32767) and int (32-bit) fields. Values outside a
-    /// field's range cannot be stored without changing its type.
-    /// </summary>
     public int NumInLine;
     public int NumInReel;
     public int FFID;
@@ -327,9 +299,6 @@ public struct SegyStruct
     public short MuteEnd;
 
     public short TraceLength;
-    /// <summary>
-    /// As a short, the sample interval is limited to 32767.
-    /// </summary>
     public short SampleInterv;
     public short GainType;
     public short InstrumentGain;
@@ -377,9 +346,6 @@ public struct SegyStruct
     public short PVnum;
     public short FirstBreak;
 
-    /// <summary>
-    /// Opt15 to Opt30 are general-purpose short slots with no fixed meaning shown here.
-    /// </summary>
     public short Opt15;
     public short Opt16;
     public short Opt17;
@@ -404,9 +370,6 @@ public struct AnomalStruct
     public int win;
     public int four;
     public int SpectrSize;
-    /// <summary>
-    /// DT is an integer here, while ParamView.m_DT is a float.
-    /// </summary>
     public int DT;
     public int begin;
     public int end;
@@ -473,14 +436,8 @@ public struct Compu
 //###################################################################
 internal struct FilePos_Stru
 {
-    /// <summary>
-    /// FilePos_Stru is internal, so it can only be used inside this assembly.
-    /// </summary>
     public int id;
     public string name;
-    /// <summary>
-    /// pos is a long, so file offsets beyond 2 GB fit.
-    /// </summary>
     public long pos;
     public int format;
     public int CrossN;

@@ -36,9 +36,6 @@ namespace LanveRa
             InitializeComponent();
         }
 
-        /// <summary>
-        /// Body is empty; calling it has no effect.
-        /// </summary>
         private void Count(ArrayList ar)
         { 
 
