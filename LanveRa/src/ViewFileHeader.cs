@@ -303,7 +303,6 @@ namespace LanveRa
         }
 
 
-        #region Windows Form Designer generated code
         private void InitializeComponent()
         {
             this.dataGridView1 = new System.Windows.Forms.DataGridView();
@@ -331,7 +330,6 @@ namespace LanveRa
             this.ResumeLayout(false);
 
         }
-        #endregion
 
         #endregion
 
