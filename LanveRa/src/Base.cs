@@ -116,7 +116,7 @@ namespace LanveRa
                 }
                 catch (SqlException SQLexc)
                 {
-                    string ssss = "Error Index" + SQLexc.ToString();
+                    string err = "Error Index" + SQLexc.ToString();
                 }
                 try
                 {
@@ -131,7 +131,7 @@ namespace LanveRa
                 }
                 catch (SqlException SQLexc)
                 {
-                    string ssss = "Error Index" + SQLexc.ToString();
+                    string err = "Error Index" + SQLexc.ToString();
                 }
                 string sSQL = "SELECT " + param2.m_WdX + "," + param2.m_WdY + ","
                + param2.m_Base_wd1 + "," + param2.m_Base_wd2 + " FROM Headers";
@@ -159,9 +159,9 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ssss = "Error Detected in getWdArr";
+                string caption = "Error Detected in getWdArr";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ssss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
             }
         }
 
@@ -198,9 +198,9 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ssss = "Error Detected in GetFileList";
+                string caption = "Error Detected in GetFileList";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ssss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
 
             }
         }
@@ -280,9 +280,9 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ssss = "Error Detected in BaseToFile";
+                string caption = "Error Detected in BaseToFile";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ssss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
                 oConn.Close();
                 arrPos.Clear();
                 strm.Dispose();
@@ -290,10 +290,10 @@ namespace LanveRa
             }
             if (arrPos.Count == 0)
             {
-                string ssss = "Error Detected in BaseToFile";
-                string ss = "No Traces, arrPos empty";
+                string caption = "Error Detected in BaseToFile";
+                string text = "No Traces, arrPos empty";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(ss, ssss, btn);
+                DialogResult dlg = MessageBox.Show(text, caption, btn);
                 strm.Dispose();
                 return;
             }
@@ -320,10 +320,10 @@ namespace LanveRa
                     bool rr = sy.GetFormat(pos.name);
                     if (rr == false)
                     {
-                        string ssss = "Error Detected in BaseToFile";
-                        string ss = "Can't GetFormat for file " + pos.name;
+                        string caption = "Error Detected in BaseToFile";
+                        string text = "Can't GetFormat for file " + pos.name;
                         MessageBoxButtons btn = MessageBoxButtons.OK;
-                        DialogResult dlg = MessageBox.Show(ss, ssss, btn);
+                        DialogResult dlg = MessageBox.Show(text, caption, btn);
                         arrPos.Clear();
                         strm.Dispose();
                         return;
@@ -374,7 +374,7 @@ namespace LanveRa
             }
             catch (Exception exc)
             {
-                string sss = "Prilara::Base_Client::DeleteBase : " + exc.ToString();
+                string err = "Prilara::Base_Client::DeleteBase : " + exc.ToString();
                 bsuccess = false;
             }
             return bsuccess;
@@ -401,10 +401,10 @@ namespace LanveRa
             if (Serv_Name == null) Serv_Name = "";
             if (Serv_Name.Length == 0)
             {
-                string ss = "Empty server string";
-                string sss = "Not defined server";
+                string text = "Empty server string";
+                string caption = "Not defined server";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(ss, sss, btn);
+                DialogResult dlg = MessageBox.Show(text, caption, btn);
                 return false;
             }
             
@@ -461,21 +461,21 @@ namespace LanveRa
                     MCS = (MyConfidStruct)myEnumerator.Current;
                     if (MCS.sect != "BaseFields")
                         continue;
-                    string[] sss = MCS.val.Split(' ');
-                    if (sss.Length < 3)
+                    string[] parts = MCS.val.Split(' ');
+                    if (parts.Length < 3)
                         continue;
-                    if (sss[2] == "True" || sss[2] == "true")
+                    if (parts[2] == "True" || parts[2] == "true")
                     {
                         Comm = ",";
                         Comm += MCS.name;
 
-                        if (sss[0] == "short")
+                        if (parts[0] == "short")
                             Comm += " SmallInt";
 
-                        if (sss[0] == "int")
+                        if (parts[0] == "int")
                             Comm += " Int";
 
-                        if (sss[0] == "float")
+                        if (parts[0] == "float")
                             Comm += " Real";
 
                         sSQL += Comm;
@@ -500,9 +500,9 @@ namespace LanveRa
             }
             catch (SqlException exc)
             {
-                string ss = "Error Detected in NewBase";
+                string caption = "Error Detected in NewBase";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(exc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(exc.ToString(), caption, btn);
                 return false;
             }
             return true;
@@ -544,13 +544,13 @@ namespace LanveRa
                             continue;
                         if (entry.name == name)
                         {
-                            string[] sss = entry.val.Split(' ');
-                            if (sss.Length < 3)
+                            string[] parts = entry.val.Split(' ');
+                            if (parts.Length < 3)
                                 continue;
                             bfs.name = entry.name;
-                            bfs.wd = Convert.ToInt32(sss[1]);
-                            bfs.wdTyp = sss[0];
-                            bfs.us = Convert.ToBoolean(sss[2]);
+                            bfs.wd = Convert.ToInt32(parts[1]);
+                            bfs.wdTyp = parts[0];
+                            bfs.us = Convert.ToBoolean(parts[2]);
                             arr.Add(bfs);
                             break;
                         }
@@ -578,9 +578,9 @@ namespace LanveRa
             bool rr = sy.GetFormat(name);
             if (rr == false)
             {
-                string ss = "Error GetFormat";
+                string caption = "Error GetFormat";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show("Error GetFormat", ss, btn);
+                DialogResult dlg = MessageBox.Show("Error GetFormat", caption, btn);
                 return false;
             }
             int format = sy.format;
@@ -687,9 +687,9 @@ namespace LanveRa
             }
             catch (SqlException sqlExc)
             {
-                string ss = "Error Detected in NewBase";
+                string caption = "Error Detected in NewBase";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(sqlExc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(sqlExc.ToString(), caption, btn);
                 return false;
             }
             return true;
@@ -726,9 +726,9 @@ namespace LanveRa
             }
             catch (SqlException sqlExc)
             {
-                string ss = "Error Detected in GetFileID";
+                string caption = "Error Detected in GetFileID";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(sqlExc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(sqlExc.ToString(), caption, btn);
                 return 0;
             }
             return id;
@@ -744,10 +744,10 @@ namespace LanveRa
 
             if (Serv_Name.Length == 0)
             {
-                string ss = "Empty server string";
-                string sss = "Not defined server";
+                string text = "Empty server string";
+                string caption = "Not defined server";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(ss, sss, btn);
+                DialogResult dlg = MessageBox.Show(text, caption, btn);
                 return null;
             }
 
@@ -783,9 +783,9 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ss = "Error Detected in GetFileList";
+                string caption = "Error Detected in GetFileList";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
                 return null;
             }
             return al;
@@ -858,17 +858,17 @@ namespace LanveRa
                 }
                 oCmd.EndExecuteNonQuery(oResult);
 
-                string ss = "Sql Command";
+                string caption = "Sql Command";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show("Ready", ss, btn);
+                DialogResult dlg = MessageBox.Show("Ready", caption, btn);
 
 
             }
             catch (Exception Exc)
             {
-                string ss = "Error Detected in freeSqlCommand";
+                string caption = "Error Detected in freeSqlCommand";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
 
             }
             finally
@@ -979,9 +979,9 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ss = "Error Detected in GetOneLine";
+                string caption = "Error Detected in GetOneLine";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
                 return Line;
             }
             return Line;
@@ -1013,7 +1013,7 @@ namespace LanveRa
                 }
                 catch (SqlException SQLexc)
                 {
-                    string ssss = "Error Index" + SQLexc.ToString();
+                    string err = "Error Index" + SQLexc.ToString();
                 }
                 try
                 {
@@ -1028,7 +1028,7 @@ namespace LanveRa
                 }
                 catch (SqlException SQLexc)
                 {
-                    string ssss = "Error Index" + SQLexc.ToString();
+                    string err = "Error Index" + SQLexc.ToString();
                 }
 
                 if (InlineCrossLine == 0 || InlineCrossLine == 1)
@@ -1066,9 +1066,9 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ss = "Error Detected in GetLines";
+                string caption = "Error Detected in GetLines";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
             }
         }
     
@@ -1146,17 +1146,17 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ss = "Error Detected in BaseToFile";
+                string caption = "Error Detected in BaseToFile";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
                 return arr;
             }
             if (arrPos.Count == 0)
             {
-                string ss = "Error Detected in BaseToFile";
-                string sss = "No Traces, arrPos empty";
+                string caption = "Error Detected in BaseToFile";
+                string text = "No Traces, arrPos empty";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(sss, ss, btn);
+                DialogResult dlg = MessageBox.Show(text, caption, btn);
                 return arr;
             }
             IEnumerator myEnumerator = arrPos.GetEnumerator();
@@ -1184,10 +1184,10 @@ namespace LanveRa
                     bool rr = sy.GetFormat(pos.name);
                     if (rr == false)
                     {
-                        string ss = "Error Detected in BaseToFile";
-                        string sss = "Can't GetFormat for file " + pos.name;
+                        string caption = "Error Detected in BaseToFile";
+                        string text = "Can't GetFormat for file " + pos.name;
                         MessageBoxButtons btn = MessageBoxButtons.OK;
-                        DialogResult dlg = MessageBox.Show(sss, ss, btn);
+                        DialogResult dlg = MessageBox.Show(text, caption, btn);
                         strm.Close();
                         return arr;
                     }
@@ -1256,17 +1256,17 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ss = "Error Detected in GetArrFilePos";
+                string caption = "Error Detected in GetArrFilePos";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
                 return 0;
             }
             if (arrPos.Count == 0)
             {
-                string ss = "Error Detected in GetArrFilePos";
-                string sss = "No Traces, arr empty";
+                string caption = "Error Detected in GetArrFilePos";
+                string text = "No Traces, arr empty";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(sss, ss, btn);
+                DialogResult dlg = MessageBox.Show(text, caption, btn);
                 return 0;
             }
             return arrPos.Count;
@@ -1346,7 +1346,7 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ss = Exc.ToString();
+                string err = Exc.ToString();
                 return null;
             }
             if (trArr.Count == 0)
@@ -1379,10 +1379,10 @@ namespace LanveRa
                     bool rr = sy.GetFormat(pos.name);
                     if (rr == false)
                     {
-                        string ss = "Error Detected in BaseToFile";
-                        string sss = "Can't GetFormat for file " + pos.name;
+                        string caption = "Error Detected in BaseToFile";
+                        string text = "Can't GetFormat for file " + pos.name;
                         MessageBoxButtons btn = MessageBoxButtons.OK;
-                        DialogResult dlg = MessageBox.Show(sss, ss, btn);
+                        DialogResult dlg = MessageBox.Show(text, caption, btn);
                         strm.Close();
                         return null;
                     }
@@ -1528,7 +1528,7 @@ namespace LanveRa
             }
             catch (SqlException SQLexc)
             {
-                string ssss = "Error Index" + SQLexc.ToString();
+                string err = "Error Index" + SQLexc.ToString();
             }
             try
             {
@@ -1543,7 +1543,7 @@ namespace LanveRa
             }
             catch (SqlException SQLexc)
             {
-                string ssss = "Error Index" + SQLexc.ToString();
+                string err = "Error Index" + SQLexc.ToString();
             }
 
             try
@@ -1566,9 +1566,9 @@ namespace LanveRa
                 oCmd.Dispose();
                 if (ma == mi && ma == 0)
                 {
-                    string ss = "Error Detected in GetPVPPnums";
+                    string caption = "Error Detected in GetPVPPnums";
                     MessageBoxButtons btn = MessageBoxButtons.OK;
-                    DialogResult dlg = MessageBox.Show("ma = mi for PoleName", ss, btn);
+                    DialogResult dlg = MessageBox.Show("ma = mi for PoleName", caption, btn);
                     oConn.Close();
                     return null;
                 }
@@ -1598,9 +1598,9 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ss = "Error Detected in GetPVPPnums";
+                string caption = "Error Detected in GetPVPPnums";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
                 return null;
 
             }
@@ -1664,17 +1664,17 @@ namespace LanveRa
             }
             catch (Exception Exc)
             {
-                string ss = "Error Detected in GetOnePV";
+                string caption = "Error Detected in GetOnePV";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(Exc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(Exc.ToString(), caption, btn);
                 return arr;
             }
             if (arrPos.Count == 0)
             {
-                string ss = "Error Detected in GetOnePV";
-                string sss = "No Traces, arrPos empty";
+                string caption = "Error Detected in GetOnePV";
+                string text = "No Traces, arrPos empty";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(sss, ss, btn);
+                DialogResult dlg = MessageBox.Show(text, caption, btn);
                 return arr;
             }
             IEnumerator myEnumerator = arrPos.GetEnumerator();
@@ -1699,10 +1699,10 @@ namespace LanveRa
                     bool rr = sy.GetFormat(pos.name);
                     if (rr == false)
                     {
-                        string ss = "Error Detected in GetOnePV";
-                        string sss = "Can't GetFormat for file " + pos.name;
+                        string caption = "Error Detected in GetOnePV";
+                        string text = "Can't GetFormat for file " + pos.name;
                         MessageBoxButtons btn = MessageBoxButtons.OK;
-                        DialogResult dlg = MessageBox.Show(sss, ss, btn);
+                        DialogResult dlg = MessageBox.Show(text, caption, btn);
                         strm.Close();
                         return arr;
                     }
@@ -1767,7 +1767,7 @@ namespace LanveRa
             }
             catch (SqlException sqlexc)
             {
-                string ss = "Error GetXYBins::" + sqlexc.ToString();
+                string err = "Error GetXYBins::" + sqlexc.ToString();
 
             }
             finally
@@ -1830,7 +1830,7 @@ namespace LanveRa
             }
             catch (SqlException sqlexc)
             {
-                string ss = "Error GetXYBins::" + sqlexc.ToString();
+                string err = "Error GetXYBins::" + sqlexc.ToString();
 
             }
             finally
@@ -1983,7 +1983,7 @@ namespace LanveRa
             }
             catch (SqlException sqlexc)
             {
-                string ss = "Error GetDeltaOneBin" + sqlexc.ToString();
+                string err = "Error GetDeltaOneBin" + sqlexc.ToString();
                 return false;
             }
             finally
@@ -2000,10 +2000,10 @@ namespace LanveRa
             int Yb = YB - Ysize / 2;
             int Ye = YB + Ysize / 2;
             sy.cgs = cgs;
-            string ss = String.Format("WHERE {0}>={1} AND {0}<={2} AND {3}>={4} AND {3}<={5} ORDER BY Xbin, Ybin",
+            string where = String.Format("WHERE {0}>={1} AND {0}<={2} AND {3}>={4} AND {3}<={5} ORDER BY Xbin, Ybin",
                 "Xbin", Xb, Xe, "Ybin", Yb, Ye);
      
-            ArrayList al = GetOneTrace(ss);
+            ArrayList al = GetOneTrace(where);
             return al;
         }
 
@@ -2155,7 +2155,7 @@ namespace LanveRa
             }
             catch (SqlException Sqle)
             {
-                string ss = "Error GetBinsSizes" + Sqle.ToString();
+                string err = "Error GetBinsSizes" + Sqle.ToString();
                 return false;
             }
             finally
@@ -2191,7 +2191,7 @@ namespace LanveRa
             }
             catch (SqlException Sqle)
             {
-                string ss = "Error GetBinsSizes" + Sqle.ToString();
+                string err = "Error GetBinsSizes" + Sqle.ToString();
             }
         }
 
@@ -2288,7 +2288,7 @@ namespace LanveRa
             }
             catch (SqlException Sqle)
             {
-                string ss = "Error GetBinsSizes" + Sqle.ToString();
+                string err = "Error GetBinsSizes" + Sqle.ToString();
             }
             finally
             {
@@ -2329,7 +2329,7 @@ namespace LanveRa
             }
             catch (SqlException Sqle)
             {
-                string ss = "Error GetMaxMinOffset" + Sqle.ToString();
+                string err = "Error GetMaxMinOffset" + Sqle.ToString();
                 return;
             }
             finally
@@ -2370,7 +2370,7 @@ namespace LanveRa
             }
             catch (SqlException Sqle)
             {
-                string ss = "Error GetMaxMinOffset" + Sqle.ToString();
+                string err = "Error GetMaxMinOffset" + Sqle.ToString();
                 return;
             }
             finally
@@ -2516,7 +2516,7 @@ namespace LanveRa
             }
             catch (SqlException Sqle)
             {
-                string ss = "Error GetMaxMinOffset" + Sqle.ToString();
+                string err = "Error GetMaxMinOffset" + Sqle.ToString();
                 return null;
             }
             finally
@@ -2650,9 +2650,9 @@ namespace LanveRa
             }
             catch (SqlException sqlExc)
             {
-                string ss = "Error Detected in NewBase";
+                string caption = "Error Detected in NewBase";
                 MessageBoxButtons btn = MessageBoxButtons.OK;
-                DialogResult dlg = MessageBox.Show(sqlExc.ToString(), ss, btn);
+                DialogResult dlg = MessageBox.Show(sqlExc.ToString(), caption, btn);
                 return false;
             }
             return true;
@@ -2686,8 +2686,8 @@ namespace LanveRa
             }
             catch (SqlException sqlExc)
             {
-                string ss = "Base::GetNtrasInOneBin :" + sqlExc.ToString(); 
-                cgs.LogSave(ss);
+                string err = "Base::GetNtrasInOneBin :" + sqlExc.ToString(); 
+                cgs.LogSave(err);
                 return 0;
             }
             finally
