@@ -103,9 +103,9 @@ namespace LanveRa
 						netStr.Write(readLen_Buff, 0, readLen_Buff.Length);
 						i++;
 					}
-					string stt = Dns.GetHostName();
-					byte[] ss_ = Encoding.UTF8.GetBytes(stt);
-					netStr.Write(ss_,0,ss_.Length);
+					string myHost = Dns.GetHostName();
+					byte[] bytes = Encoding.UTF8.GetBytes(myHost);
+					netStr.Write(bytes,0,bytes.Length);
 					while(netStr.DataAvailable)Thread.Sleep(20);
 					netStr.Close();
 					tcpClient.Close();
@@ -174,8 +174,8 @@ namespace LanveRa
 					netStr.Close();
 					tcpClient.Close();
 					netTcp.Stop();
-					String ss = "tcp_GetReady:: "+from_Host;
-					cgs.LogSave(ss);
+					String message = "tcp_GetReady:: "+from_Host;
+					cgs.LogSave(message);
 					return true;
 				}
 				catch(Exception ee)
@@ -206,9 +206,9 @@ namespace LanveRa
 						NetworkStream netStr = tcpClient.GetStream();
 						if(netStr.CanWrite)
 						{
-							String ss = myHost+" "+id.ToString();
-							byte[] ss_ = Encoding.UTF8.GetBytes(ss);
-							netStr.Write(ss_,0,ss_.Length);
+							String message = myHost+" "+id.ToString();
+							byte[] bytes = Encoding.UTF8.GetBytes(message);
+							netStr.Write(bytes,0,bytes.Length);
 						}
 						while(netStr.DataAvailable) Thread.Sleep(20);
 						netStr.Close();
@@ -424,8 +424,8 @@ tcpClient.SendTimeout = 10000;
 			}
 			catch(Exception ee)
 			{
-				string ot = String.Format("Tcp_Lister::ByteToWorkData: {0}", ee);
-				cgs.LogSave(ot);
+				string err = String.Format("Tcp_Lister::ByteToWorkData: {0}", ee);
+				cgs.LogSave(err);
 				return new WorkData();
 			}
 		}
@@ -447,9 +447,9 @@ tcpClient.SendTimeout = 10000;
 						NetworkStream netStr = tcpClient.GetStream();
 						if(netStr.CanWrite)
 						{
-							String ss = String.Format("{0} {1} {2} {3}", myHost, PortWork, Num, Proc_Num);
-							byte[] ss_ = Encoding.UTF8.GetBytes(ss);
-							netStr.Write(ss_,0,ss_.Length);
+							String message = String.Format("{0} {1} {2} {3}", myHost, PortWork, Num, Proc_Num);
+							byte[] bytes = Encoding.UTF8.GetBytes(message);
+							netStr.Write(bytes,0,bytes.Length);
 						}
 						while(netStr.DataAvailable) Thread.Sleep(20);
 						netStr.Close();
