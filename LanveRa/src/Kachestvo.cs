@@ -244,8 +244,8 @@ namespace LanveRa
             }
             catch (Exception e)
             {
-                string s9 = "Kachestvo::siganpar-> " + e.ToString() + e.StackTrace;
-                cgs.LogSave(s9);
+                string err = "Kachestvo::siganpar-> " + e.ToString() + e.StackTrace;
+                cgs.LogSave(err);
             }
         }
 

@@ -590,7 +590,7 @@ namespace LanveRa {
 		/// there is none.
 		/// </summary>
 		public String GetLimitFromParam(WorkData w) {
-			string ch1 = "";
+			string limit = "";
 			ArrayList data = w.jobs;
 			for(int i=0;i<data.Count;i++) {
 				JobStru t = (JobStru)w.jobs[i];
@@ -599,12 +599,12 @@ namespace LanveRa {
 				for(int j=0;j<p.Count;j++) {
 					FormParam2 cur = (FormParam2)p[j];
 					if(cur.ParamName == "c_Limit") {
-						ch1 = cur.ParamValue;
-						return ch1;
+						limit = cur.ParamValue;
+						return limit;
 					}
 				}
 			}
-			return ch1;
+			return limit;
 			
 		}
 

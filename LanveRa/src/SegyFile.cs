@@ -321,11 +321,11 @@ namespace LanveRa
                 format					= BinHeader[12];
                 tr.ReadHeadersOnly(sr.BaseStream,format);
 
-                long LEngthFile			= sr.BaseStream.Seek(0,SeekOrigin.End);
+                long LengthFile			= sr.BaseStream.Seek(0,SeekOrigin.End);
 
                 //количество трасс в файле
 
-                long TrasPos			= LEngthFile - 4 * BinHeaderLen - FileHeaderLen;
+                long TrasPos			= LengthFile - 4 * BinHeaderLen - FileHeaderLen;
                 long Ntras				= 0;
                 if(format!=3)
                 {

@@ -21,7 +21,7 @@ namespace LanveRa
         /// Hyperbolic moveout: sqrt(t^2 + (x/v)^2) in seconds, returned in milliseconds rounded. tt
         /// = 1 s, x = 1000, v = 2000 gives 1118.
         /// </summary>
-        private int GetTimeToWithVel1(float tt, float vel, float ds)
+        private int GetTimeToWithVel(float tt, float vel, float ds)
         {
             try
             {
@@ -69,7 +69,7 @@ namespace LanveRa
                     // Sample interval is in microseconds, so 1e-6 times i gives seconds.
                     float tt = (float)(0.001 * (System.Int16)tra.Header["SampleInterv"] * i * 1E-3f);
 
-                    int x = GetTimeToWithVel1(tt, VV.tr[i], Off) * 1000 / (System.Int16)tra.Header["SampleInterv"];
+                    int x = GetTimeToWithVel(tt, VV.tr[i], Off) * 1000 / (System.Int16)tra.Header["SampleInterv"];
 
                     if ((x > 0) && (x < len))
                     {
@@ -107,7 +107,7 @@ namespace LanveRa
                 {
                     float tt = (float)(0.001 * (System.Int16)tra.Header["SampleInterv"] * i * 1E-3f);
 
-                    int x = GetTimeToWithVel1(tt, v, Off) * 1000 / (System.Int16)tra.Header["SampleInterv"];
+                    int x = GetTimeToWithVel(tt, v, Off) * 1000 / (System.Int16)tra.Header["SampleInterv"];
 
                     if ((x > 0) && (x < len))
                     {
@@ -135,24 +135,24 @@ namespace LanveRa
         {
             try
             {
-                int dd = (System.Int16)tra.Header["MuteStart"];
-                if (dd == 0) return;
+                int muteStart = (System.Int16)tra.Header["MuteStart"];
+                if (muteStart == 0) return;
                 
 
 
                 int SizeGradient = 30;
-                if (SizeGradient > dd)
-                    SizeGradient = dd;
+                if (SizeGradient > muteStart)
+                    SizeGradient = muteStart;
                 float[] gradient = new float[SizeGradient];
 
                 float dt = 1.0f/(SizeGradient);
                 for (int i = 0; i < SizeGradient; i++)
                     gradient[i] = i * dt;
 
-                int dd2 = dd - SizeGradient;
-                if (dd2 > 0)
+                int rampStart = muteStart - SizeGradient;
+                if (rampStart > 0)
                 {
-                    for (int i = 0; i < dd2; i++)
+                    for (int i = 0; i < rampStart; i++)
                     {
                         tra.tr[i] = 0.0f;
 
@@ -160,8 +160,8 @@ namespace LanveRa
 
                 }
 
-                for (int i = dd2; i < dd; i++)
-                    tra.tr[i] *= gradient[i - dd2];
+                for (int i = rampStart; i < muteStart; i++)
+                    tra.tr[i] *= gradient[i - rampStart];
 
 
                 gradient = null;

@@ -103,8 +103,8 @@ namespace LanveRa
                 if (format == 3)
                 {
                     short[] data2 = new short[(Int16)Header["TraceLength"]];
-                    short len4 = (Int16)Header["TraceLength"];
-                    bool ret = mat.Bitup_int_short(data1, data2, len4);
+                    short len = (Int16)Header["TraceLength"];
+                    bool ret = mat.Bitup_int_short(data1, data2, len);
                     if (!ret)
                     {
                         return false;
@@ -490,10 +490,6 @@ namespace LanveRa
                 {
                     FieldInfo oe2 = fi[i];
                     s1 = oe2.Name;
-                    if (s1 == "Xbin")
-                    {
-                        string s2 = oe2.FieldType.Name;
-                    }
                     if (oe2.FieldType.Name == "Int32")
                     {
                         int v1 = (int)head[oe2.Name];

@@ -67,8 +67,8 @@ namespace LanveRa
             }
 
             int nTraces = sy.TrasList.Count;
-            ArrayList strange = new ArrayList();
-            ArrayList constValue = new ArrayList();
+            ArrayList candidates = new ArrayList();
+            ArrayList candidateNames = new ArrayList();
             Trass t1 = (Trass)sy.TrasList[0];
             Hashtable h1 = t1.Header;
             foreach (DictionaryEntry hy in h1)
@@ -109,40 +109,40 @@ namespace LanveRa
                     }
                 }
 
-                bool _strange = true;
+                bool candidate = true;
                 for (int ii = 0; ii < h2.Length - 1; ii++)
                 {
                     if (h2[ii] == 0 && h2[ii + 1] == 0)
                     {
-                        _strange = false;
+                        candidate = false;
                         break;
                     }
                     if (h2[ii] < 0 && h2[ii + 1] < 0 && h2[ii] == h2[ii + 1])
                     {
-                        _strange = false;
+                        candidate = false;
                         break;
                     }
                 }
-                if (!_strange)
+                if (!candidate)
                 {
                     h2 = null;
                     continue;
                 }
                 else
                 {
-                    strange.Add(h2);
-                    constValue.Add(key);
+                    candidates.Add(h2);
+                    candidateNames.Add(key);
                 }
             }
-            if (strange.Count < 2)
+            if (candidates.Count < 2)
             {
                 Mess = String.Format("Not found any possible fields (Xbin, Ybin)\n in traces headers of File '{0}' ", name);
                 return false;
             }
             dataGridView1.ColumnCount = nTraces + 1;
-            for (int i3 = 0; i3 < strange.Count; i3++ )
+            for (int i3 = 0; i3 < candidates.Count; i3++ )
             {
-                int[] trs = (int[])strange[i3];
+                int[] trs = (int[])candidates[i3];
                 string s = "";
                 for (int ii = 0; ii < trs.Length; ii++)
                 {
