@@ -181,13 +181,14 @@ namespace LanveRa
 			// An empty Ylabel makes dY infinite, but then the loop does not run, so nothing is
 			// drawn.
 			float dY=(float)Y_len/(float)Ylabel.Count;
-			int ZANY=0;
+			int LastLabelPos=0;
 			for(int n=0;n<Ylabel.Count;n++)
 			{
 				int pos=(int)(n*dY);
 				// A label is skipped unless it lies at least two label heights below the last
-				// drawn one. Because ZANY starts at 0, the label at position 0 is always skipped.
-				if(pos-ZANY<Max_Y_Label_Height) continue;
+				// drawn one. Because LastLabelPos starts at 0, the label at position 0 is always
+				// skipped.
+				if(pos-LastLabelPos<Max_Y_Label_Height) continue;
 
 				string Label=(string)Ylabel[n];				
 
@@ -209,19 +210,19 @@ namespace LanveRa
 				x2=PoleHor+2*TikLen+X_len;
 				g.DrawString(Label, FontPole, MyBr, x2, y1);
 
-				ZANY=pos;
+				LastLabelPos=pos;
 			}
 
 			int Max_X_Label_Width=2*Max_Label_Width;
 
 			float dX=(float)X_len/(float)Xlabel.Count;
-			ZANY=0;
+			LastLabelPos=0;
 			for(int n=0;n<Xlabel.Count;n++)
 			{
 				int pos=(int)(n*dX);
 				// Horizontal spacing uses twice the widest label, with the same skipping rule as
 				// the Y axis.
-				if(pos-ZANY<Max_X_Label_Width) continue;
+				if(pos-LastLabelPos<Max_X_Label_Width) continue;
 
 				string Label=(string)Xlabel[n];				
 
@@ -243,7 +244,7 @@ namespace LanveRa
 				y2=PoleVer1+2*TikLen+Y_len;
 				g.DrawString(Label, FontPole, MyBr, x1, y2);
 
-				ZANY=pos;
+				LastLabelPos=pos;
 			}
 
 			g.Dispose();
